@@ -389,7 +389,8 @@ namespace melveLia.Math3D
 				Set(u, i, i, 1);
 				Set(v, i, i, 1);
 			}
-			SVD0(u, a, v);
+			if (!SVD0(u, a, v))
+				return false;
 			for (int i = 0; i < uniRows; i++)
 				S[i] = Get(a, i, i);
 			for (int i = 0; i < uniRows; i++)
@@ -409,9 +410,10 @@ namespace melveLia.Math3D
 		}
 
         /// <summary>
-        /// result must be rows×rows.
+        /// result must be rows×rows. Singular values below eps times the largest one are cleared;
+        /// the default is 64·2⁻²⁴, the tolerance SVD0 converges to.
         /// </summary>
-        public static bool PInv(float[,] aM, float[,] result, float eps = float.Epsilon)
+        public static bool PInv(float[,] aM, float[,] result, float eps = 64f / 16777216f)
         {
             int rows = UniRows(aM);
             float[] s = new float[rows];
@@ -423,10 +425,9 @@ namespace melveLia.Math3D
                 return false;
             }
 
-            // Values below s[0]·eps become zero instead of being inverted, which drops those
-            // directions from the result. With s[0] = 1 and the default float.Epsilon, only exact
-            // zeros are cleared.
-            var dif = s[0] * eps;
+            // Values below eps times the largest singular value become zero instead of being
+            // inverted, which drops those directions from the result. SVD0 does not sort them.
+            var dif = s.Max() * eps;
             // Calculate reciprocal values (small values will be cleared)
             for (int i = 0; i < rows; i++)
             {

@@ -68,10 +68,10 @@ namespace melveLia.Math3D
                 velocityMatrix = (VelocityRotation * time2).ToRotationMatrix4();
                 velocityMatrix.Translate(VelocityTranslation * time2, melveLia.Math3D.Matrix4Order.Append);
 
-                // Prepending −anchor and appending +anchor makes the motion act about
-                // VelocityAnchor rather than the origin.
-                velocityMatrix.Translate(VelocityAnchor, melveLia.Math3D.Matrix4Order.Append);
-				velocityMatrix.Translate(-VelocityAnchor, melveLia.Math3D.Matrix4Order.Prepend);
+                // Prepending +anchor and appending −anchor, T(A)·V·T(−A), makes the motion act
+                // about VelocityAnchor rather than the origin.
+                velocityMatrix.Translate(VelocityAnchor, melveLia.Math3D.Matrix4Order.Prepend);
+				velocityMatrix.Translate(-VelocityAnchor, melveLia.Math3D.Matrix4Order.Append);
 
                 if (M0 != null)
                 {
@@ -110,8 +110,8 @@ namespace melveLia.Math3D
                 float timeWeight = time / sensorSpeed;
                 velocityMatrix = (velocityRotation * timeWeight).ToRotationMatrix4();
                 velocityMatrix.Translate(velocityTranslation * timeWeight, melveLia.Math3D.Matrix4Order.Append);
-                velocityMatrix.Translate(velocityAnchor, melveLia.Math3D.Matrix4Order.Append);
-                velocityMatrix.Translate(-velocityAnchor, melveLia.Math3D.Matrix4Order.Prepend);
+                velocityMatrix.Translate(velocityAnchor, melveLia.Math3D.Matrix4Order.Prepend);
+                velocityMatrix.Translate(-velocityAnchor, melveLia.Math3D.Matrix4Order.Append);
             }
 
             if (worldToSensorMatrix != null)

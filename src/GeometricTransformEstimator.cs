@@ -228,6 +228,7 @@ namespace melveLia.Math3D
                 float   sumDist = 0;
                 float   sumTo   = 0;
                 Point2D sumRotated = Point2D.Origin;
+                Point2D meanRotated = RotatePoint(sinF, cosF, mean_src);
 
                 for ( int i = 0; i < count; ++ i )
                 {
@@ -235,10 +236,11 @@ namespace melveLia.Math3D
                     Point2D     toShifted   = toPoints[i] - translate;
 
                     sumRotated += fromRotated;
-                    // Both sums are measured about the destination centroid. Scale is the square
-                    // root of the ratio: a spread of 4 against 1 gives 2.
-                    fromRotated -= mean_dst;
-                    toShifted   -= mean_dst;
+                    // Each spread is measured about its own centroid: toShifted - meanRotated is
+                    // toPoints[i] - mean_dst. Scale is the square root of the ratio: a spread of 4
+                    // against 1 gives 2.
+                    fromRotated -= meanRotated;
+                    toShifted   -= meanRotated;
 
                     sumDist += fromRotated.LengthSquared;
                     sumTo   += toShifted.LengthSquared;

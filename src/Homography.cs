@@ -68,7 +68,7 @@ namespace melveLia.Math3D
 			bMaster[1,7]=bMaster[1,7]*value1-bMaster[1,5]*value2;
 			bMaster[2,7]=bMaster[2,7]*value1-bMaster[2,5]*value2;
 			value2=aMaster[1,0];
-			aMaster[0,0]=aMaster[0,0]*value1-aMaster[0,1]*value2;
+			aMaster[0,0]=aMaster[0,0]*value1;
 			bMaster[0,0]=bMaster[0,0]*value1-bMaster[0,1]*value2;
 			bMaster[1,0]=bMaster[1,0]*value1-bMaster[1,1]*value2;
 			bMaster[2,0]=bMaster[2,0]*value1-bMaster[2,1]*value2;
@@ -76,19 +76,18 @@ namespace melveLia.Math3D
 			bMaster[1,4]=bMaster[1,4]*value1-bMaster[1,5]*value2;
 			bMaster[2,4]=bMaster[2,4]*value1-bMaster[2,5]*value2;
 
-			// The check is on the reciprocal, so it rejects a huge pivot. A pivot of zero instead
-			// gives infinity and passes.
-			value1=1.0f/aMaster[0,0];
-
+			// The checks are on the pivot, before its reciprocal is taken.
 			//this abends the singular matrix, here: the matrix constant
-			if(System.Math.Abs(value1) < 0.000000000001f) return null;
+			if(System.Math.Abs(aMaster[0,0]) < 0.000000000001f) return null;
+
+			value1=1.0f/aMaster[0,0];
 
 			bMaster[0,0]*=value1;bMaster[1,0]*=value1;bMaster[2,0]*=value1;
 			bMaster[0,4]*=value1;bMaster[1,4]*=value1;bMaster[2,4]*=value1;
-			value1=1.0f/aMaster[1,1];
-
 			//this abends the singular matrix, here: the matrix constant
-			if(System.Math.Abs(value1) < 0.000000000001f) return null;
+			if(System.Math.Abs(aMaster[1,1]) < 0.000000000001f) return null;
+
+			value1=1.0f/aMaster[1,1];
 
 			bMaster[0,1]*=value1;bMaster[1,1]*=value1;bMaster[2,1]*=value1;
 			bMaster[0,5]*=value1;bMaster[1,5]*=value1;bMaster[2,5]*=value1;
@@ -160,7 +159,7 @@ namespace melveLia.Math3D
 				);
 		}
 
-		public static Matrix4 LS_M33(IList<Point2D> a, IList<Point2D> b, melveLia.LA.EigenLSVector eigenSolver)
+		public static Matrix4 LS_M33(IList<Point2D> a, IList<Point2D> b, LA.EigenLSVector eigenSolver)
 		{
 			//enhance the accuracy of the pixel value(1/2 pixel error) by normalization
 			Matrix4 returnMatrix=null;

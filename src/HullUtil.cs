@@ -31,14 +31,14 @@ namespace melveLia.Math3D
 
         /// <summary>
         /// Sign of the doubled shoelace area: in y-up coordinates a counterclockwise polygon gives
-        /// a negative value, so it returns 2.
+        /// a positive value, so it returns 2, as the three-point overloads do.
         /// </summary>
         public static int   ConvexHullOrientation ( System.Drawing.PointF[] p )
         {
             float       val = Area(p);
         
             if (val == 0) return 0;  // coliniar
-            return (val > 0)? 1: 2; // clock or counterclock wise
+            return (val > 0)? 2: 1; // counterclock or clock wise
         }
 
         /// <summary>
@@ -68,10 +68,10 @@ namespace melveLia.Math3D
             
             if ( points.Length >= 3 )
             {
-                int  pl = 0; // get most left idx
+                int  pl = 0; // get most left idx, the lowest of them on a tie, which is a hull vertex
 
                 for ( int i = 1; i < points.Length; i ++ )
-                    if ( points[i].X < points[pl].X )
+                    if ( points[i].X < points[pl].X || (points[i].X == points[pl].X && points[i].Y < points[pl].Y) )
                         pl = i;
 
                 // start from most left, try to wrap counter-clockwise around our set until we get back to the most left
@@ -84,13 +84,16 @@ namespace melveLia.Math3D
                     q = (p + 1) % points.Length;
 
                     // Any point counterclockwise of p→q replaces q, so q ends as the most extreme
-                    // turn.
+                    // turn; of collinear candidates the farther one is taken.
                     for ( int i = 0; i < points.Length; i++ )
-                        if ( ConvexHullOrientation(points[p], points[i], points[q]) == 2 )
+                    {
+                        int o = ConvexHullOrientation(points[p], points[i], points[q]);
+                        if ( o == 2 || (o == 0 && Point2D.Distance(points[p], points[i]) > Point2D.Distance(points[p], points[q])) )
                             q = i;
+                    }
 
                     p = q;
-                } while ( p != pl ); // wrap around
+                } while ( points[p] != points[pl] ); // wrap around
 
             }
 

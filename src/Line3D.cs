@@ -41,9 +41,8 @@ namespace melveLia.Math3D
 			var VxW=plane.VxW;
 			var dot=Point3D.Dot(this.D,VxW);
 			
-			// A parallel line still returns true with s = 0, so callers cannot tell it from a hit
-			// at Origin.
-			if(Math.Abs(dot)<=float.Epsilon) {s=0.0f; return true;}
+			// A parallel line has no single intersection: false with s = 0.
+			if(Math.Abs(dot)<=float.Epsilon) {s=0.0f; return false;}
 
 			// Example: a plane origin 3 units ahead along D, with D·n = 1 and (origin diff)·n = 3,
 			// gives s = 3.

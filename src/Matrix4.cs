@@ -445,7 +445,7 @@ namespace melveLia.Math3D
         {
             Matrix4 m2 = m.Clone();
 
-            m2.Multiply(t, Matrix4Order.Append);
+            m2.Multiply(t, Matrix4Order.Prepend);
             m2.Multiply(t.Inverse(), Matrix4Order.Append);
 
             return m2;
@@ -1284,7 +1284,7 @@ namespace melveLia.Math3D
 
         public Matrix4 NegateZAxis()
         {
-            return new Matrix4(M[0, 0], M[0, 1], -M[0, 2], M[0, 3], M[1, 0], M[1, 1], -M[1, 2], M[1, 3], -M[2, 0], -M[2, 1], M[2, 2], -M[2, 3], M[3, 0], M[3, 1], M[3, 2], M[3, 3]);
+            return new Matrix4(M[0, 0], M[0, 1], -M[0, 2], M[0, 3], M[1, 0], M[1, 1], -M[1, 2], M[1, 3], -M[2, 0], -M[2, 1], M[2, 2], -M[2, 3], M[3, 0], M[3, 1], -M[3, 2], M[3, 3]);
         }
 
         /// <summary>
@@ -1473,12 +1473,12 @@ namespace melveLia.Math3D
 
         public static Matrix4 operator *(Matrix4 m, TransposePoint4D p)
         {
-            return (Matrix4)m.MultiplyPoint(p.X, p.Y, p.Z, p.Z, Matrix4Order.Append, true);
+            return (Matrix4)m.MultiplyPoint(p.X, p.Y, p.Z, p.W, Matrix4Order.Prepend, true);
         }
 
         public static TransposePoint4D operator *(TransposePoint4D p, Matrix4 m)
         {
-            return (TransposePoint4D)m.MultiplyPoint(p.X, p.Y, p.Z, p.Z, Matrix4Order.Append, true);
+            return (TransposePoint4D)m.MultiplyPoint(p.X, p.Y, p.Z, p.W, Matrix4Order.Append, true);
         }
 
         public static Matrix4 operator *(Point4D p, Matrix4 m)

@@ -172,6 +172,8 @@ namespace melveLia.Math3D
 					Matrix.SetColumn(1, qm.GetColumn4D(1));
 					Matrix.SetColumn(2, qm.GetColumn4D(2));
 					Matrix.Translate(qm.T3D - oldRotationTranslation, Matrix4Order.Prepend);
+					// The new rotation changes the anchor offset, so it is recomputed on next read.
+					RotationTranslationValid = false;
 				}
 			}
 
@@ -466,7 +468,8 @@ namespace melveLia.Math3D
 		public void MultiplyMatrix(Matrix4 n, Matrix4Order order) {
 			var m = Matrix.Clone();
 			// n is placed between translations by +RotationAnchor and −RotationAnchor so it acts
-			// about the anchor. Any order other than Append is treated as Prepend.
+			// about the anchor: m·T(A)·n·T(−A) or T(A)·n·T(−A)·m. Any order other than Append is
+			// treated as Prepend.
 			switch(order) {
 				case Matrix4Order.Append:
 					m.Translate(RotationAnchor, Matrix4Order.Append);
@@ -474,9 +477,9 @@ namespace melveLia.Math3D
 					m.Translate(-RotationAnchor, Matrix4Order.Append);
 					break;
 				default:
-					m.Translate(RotationAnchor, Matrix4Order.Prepend);
-					m.Multiply(n, Matrix4Order.Prepend);
 					m.Translate(-RotationAnchor, Matrix4Order.Prepend);
+					m.Multiply(n, Matrix4Order.Prepend);
+					m.Translate(RotationAnchor, Matrix4Order.Prepend);
 					break;
 			}
 			// Going through SetMatrix makes this raise the change events.

@@ -28,9 +28,10 @@ namespace melveLia.Math3D
         /// Threshold on X*Y + Z*W, where roll = asin(2 * test). At 0.5 the asin argument reaches 1,
         /// which is a roll of ±90°. There yaw and pitch can no longer be told apart, so the Euler
         /// code takes a separate branch. Example: a pure roll r gives Z*W = sin(r)/2, so r = 90°
-        /// gives exactly 0.5.
+        /// gives 0.5, which float rounding may leave at 0.49999994; the threshold lies just below
+        /// 0.5, so that a roll within about 2.6° of ±90° falls in the singular band.
         /// </summary>
-        private const float Singularity = 0.5f;
+        private const float Singularity = 0.499f;
 
         /// <summary>
         /// Representation of the real (angular) part.

@@ -105,67 +105,61 @@ namespace melveLia.Math3D
                 return Util.SolveQuadratic(ref x, b, c, d);
             }
 
-            if (Math.Abs(d) < double.Epsilon) {
-                x[0] = 0;
-                x[1] = 0;
-                x[2] = 0;
+            // Normalize by the leading coefficient: x^3 + a x^2 + b x + c = 0
+            double lead = a;
+            a = b / lead;
+            b = c / lead;
+            c = d / lead;
+
+            // substitute x = y - A/3 to eliminate quadric term: 
+            // x^3 + px + q = 0
+            double sq_A = a * a;
+            double p = (3.0 * b - sq_A) / 3.0;
+            double frac_p3 = p / 3.0;
+            double q = (2.0 * a * a * a - 9.0 * a * b + 27.0 * c) / 27.0;
+            double frac_q2 = q / 2.0;
+
+            // Calculate discriminant (i.e. expression in square root)
+            double discriminant = frac_q2 * frac_q2 + frac_p3 * frac_p3 * frac_p3;
+
+            if (discriminant < 0.0) {
+                // 3 real roots
+                double mp3 = -p / 3.0;
+                double mp33 = mp3 * mp3 * mp3;
+                if (mp3 < 0) {
+                    return false;
+                }
+
+                double sqrt_mp33 = Math.Sqrt(mp33);
+                double cos_phi = -q / (2.0 * sqrt_mp33);
+                // Rounding can push cos_phi slightly outside [-1, 1], where Acos would return
+                // NaN.
+                double phi = Math.Acos(cos_phi < -1.0 ? -1.0 : (cos_phi > 1.0 ? 1.0 : cos_phi));
+                // Equals sqrt(-p/3).
+                double t = cuberoot(sqrt_mp33);
+                double t2 = 2.0 * t;
+                // The three real roots lie 120° apart on the cosine.
+                x[0] = t2 * Math.Cos(phi / 3.0) - a / 3.0;
+                x[1] = t2 * Math.Cos((phi + 2.0 * Math.PI) / 3.0) - a / 3.0;
+                x[2] = t2 * Math.Cos((phi + 4.0 * Math.PI) / 3.0) - a / 3.0;
+            }
+            else if (Math.Abs(discriminant) < double.Epsilon) {
+                // 2 real roots
+                double temp = frac_q2 < 0 ? cuberoot(-frac_q2) : -cuberoot(frac_q2);
+                x[0] = 2 * temp - a / 3.0;
+                x[1] = -temp - a / 3.0;
+                x[2] = x[1];
             }
             else {
-                // Normalize coefficients
-                a /= d;
-                b /= d;
-                c /= d;
-
-                // substitute x = y - A/3 to eliminate quadric term: 
-                // x^3 + px + q = 0
-                double sq_A = a * a;
-                double p = (3.0 * b - sq_A) / 3.0;
-                double frac_p3 = p / 3.0;
-                double q = (2.0 * a * a * a - 9.0 * a * b + 27.0 * c) / 27.0;
-                double frac_q2 = q / 2.0;
-
-                // Calculate discriminant (i.e. expression in square root)
-                double discriminant = frac_q2 * frac_q2 + frac_p3 * frac_p3 * frac_p3;
-
-                if (discriminant < 0.0) {
-                    // 3 real roots
-                    double mp3 = -p / 3.0;
-                    double mp33 = mp3 * mp3 * mp3;
-                    if (mp3 < 0) {
-                        return false;
-                    }
-
-                    double sqrt_mp33 = Math.Sqrt(mp33);
-                    double cos_phi = -q / (2.0 * sqrt_mp33);
-                    // Rounding can push cos_phi slightly outside [-1, 1], where Acos would return
-                    // NaN.
-                    double phi = Math.Acos(cos_phi < -1.0 ? -1.0 : (cos_phi > 1.0 ? 1.0 : cos_phi));
-                    // Equals sqrt(-p/3).
-                    double t = cuberoot(sqrt_mp33);
-                    double t2 = 2.0 * t;
-                    // The three real roots lie 120° apart on the cosine.
-                    x[0] = t2 * Math.Cos(phi / 3.0) - a / 3.0;
-                    x[1] = t2 * Math.Cos((phi + 2.0 * Math.PI) / 3.0) - a / 3.0;
-                    x[2] = t2 * Math.Cos((phi + 4.0 * Math.PI) / 3.0) - a / 3.0;
-                }
-                else if (Math.Abs(discriminant) < double.Epsilon) {
-                    // 2 real roots
-                    double temp = frac_q2 < 0 ? cuberoot(-frac_q2) : -cuberoot(frac_q2);
-                    x[0] = 2 * temp - a / 3.0;
-                    x[1] = -temp - a / 3.0;
-                    x[2] = x[1];
-                }
-                else {
-                    // 1 real root (+ 2 conjugates)
-                    double sqrt_discriminant = Math.Sqrt(discriminant);
-                    // Cardano form. Only the real root is returned, copied into all three slots.
-                    double temp1 = cuberoot(sqrt_discriminant - frac_q2);
-                    double temp2 = cuberoot(sqrt_discriminant + frac_q2);
-                    x[0] = temp1 - temp2 - a / 3.0;
-                    x[1] = x[0];
-                    x[2] = x[0];
-                    return true;
-                }
+                // 1 real root (+ 2 conjugates)
+                double sqrt_discriminant = Math.Sqrt(discriminant);
+                // Cardano form. Only the real root is returned, copied into all three slots.
+                double temp1 = cuberoot(sqrt_discriminant - frac_q2);
+                double temp2 = cuberoot(sqrt_discriminant + frac_q2);
+                x[0] = temp1 - temp2 - a / 3.0;
+                x[1] = x[0];
+                x[2] = x[0];
+                return true;
             }
             return true;
         }

@@ -151,6 +151,7 @@ namespace melveLia.Math3D.RANSAC
                 {
                     Results.AddRange(al);
                     Results.UnsedIndices = al.UnsedIndices;
+                    Results.TotalAvgError = al.TotalAvgError;
                 }
             }
             else

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using melveLia.Math3D.LA;
+using static melveLia.Math3D.LA;
 using melveLia.Math3D;
 
 

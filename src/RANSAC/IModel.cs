@@ -1,5 +1,11 @@
 using System.Collections.Generic;
 namespace melveLia.Math3D.RANSAC {
+	/// <summary>
+	/// Saved parameters of a solved model; each model declares its own ModelSolveState.
+	/// </summary>
+	public interface IModelSolveState {
+	}
+
 	public interface IModel {
 		IModelSolveState CreateSolveState ();
 
