@@ -26,7 +26,7 @@ namespace melveLia.Math3D.Tests
 			for (int i = 0; i < 50; i++)
 			{
 				from.Add(R());
-				var noise = new Point2D((float)rnd.NextDouble() - 0.5f, (float)rnd.NextDouble() - 0.5f) / 10;
+				var noise = new Point2D((float)rnd.NextDouble() - 0.5f, (float)rnd.NextDouble() - 0.5f) / 100;
 				to.Add(i % 5 == 4 ? R() : map(from[i]) + noise);
 			}
 			return (from, to);
@@ -154,11 +154,16 @@ namespace melveLia.Math3D.Tests
 		public void MultiModel_FillsUnusedAndTotalError()
 		{
 			var (pa, pb) = Pairs(H1.Transform3x3Point, 5);
-			var est = new CHomographyEstimator(Eigen);
-			var results = est.MultiMLE(pa, pb);
-			Assert.Equal(50, results.Sum(r => r.Indices.Count) + results.UnsedIndices.Count);
-			Assert.True(results.TotalAvgError > 0);
-			Assert.Equal(results.UnsedIndices.OrderBy(i => i), results.UnsedIndices);
+			foreach (var withMad in new[] { false, true })
+			{
+				var est = new CHomographyEstimator(Eigen);
+				var results = withMad ? est.MultiMMLE(pa, pb) : est.MultiMLE(pa, pb);
+				Assert.True(Close(H1, results[0].Model.Value));
+				Assert.Equal(50, results.Sum(r => r.Indices.Count) + results.UnsedIndices.Count);
+				Assert.All(Enumerable.Range(0, 50).Except(Inliers), i => Assert.Contains(i, results.UnsedIndices));
+				Assert.True(results.TotalAvgError > 0);
+				Assert.Equal(results.UnsedIndices.OrderBy(i => i), results.UnsedIndices);
+			}
 		}
 
 		[Fact]
