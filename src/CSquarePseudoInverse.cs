@@ -431,7 +431,7 @@ namespace melveLia.Math3D
             // Calculate reciprocal values (small values will be cleared)
             for (int i = 0; i < rows; i++)
             {
-                if (s[i] < dif)
+                if (s[i] <= dif)
                 {
                     s[i] = 0;
                 }

@@ -65,7 +65,7 @@ namespace melveLia.Math3D
                 {
                     time2 += Math.Max(0, Math.Min(1, (time / SensorSpeed)));
                 }
-                velocityMatrix = (VelocityRotation * time2).ToRotationMatrix4();
+                velocityMatrix = Quaternion.Slerp(Quaternion.Identity, VelocityRotation, time2).ToRotationMatrix4();
                 velocityMatrix.Translate(VelocityTranslation * time2, melveLia.Math3D.Matrix4Order.Append);
 
                 // Prepending +anchor and appending −anchor, T(A)·V·T(−A), makes the motion act
@@ -108,7 +108,7 @@ namespace melveLia.Math3D
             else
             {
                 float timeWeight = time / sensorSpeed;
-                velocityMatrix = (velocityRotation * timeWeight).ToRotationMatrix4();
+                velocityMatrix = Quaternion.Slerp(Quaternion.Identity, velocityRotation, timeWeight).ToRotationMatrix4();
                 velocityMatrix.Translate(velocityTranslation * timeWeight, melveLia.Math3D.Matrix4Order.Append);
                 velocityMatrix.Translate(velocityAnchor, melveLia.Math3D.Matrix4Order.Prepend);
                 velocityMatrix.Translate(-velocityAnchor, melveLia.Math3D.Matrix4Order.Append);
@@ -151,7 +151,7 @@ namespace melveLia.Math3D
             // oscillation. It stops on a change of at most 1e-7, or after 100 steps.
             while (true)
             {
-                var workMat = matrixAtTime(time);
+                var workMat = matrixAtTime(time).Clone();
                 if (worldToSensorMatrix != null)
                 {
                     workMat.Multiply(worldToSensorMatrix, melveLia.Math3D.Matrix4Order.Append);

@@ -12,6 +12,8 @@ namespace melveLia.Math3D
 		/// </summary>
 		public static Matrix4 P4_M33(IList<Point2D> pa, IList<Point2D> pb)
 		{
+			// The elimination pivots on pa[0].X - pa[2].X; the pairs' order does not change the homography.
+			if (pa[0].X == pa[2].X && pa[1].X != pa[2].X) return P4_M33(new[] { pa[1], pa[0], pa[2], pa[3] }, new[] { pb[1], pb[0], pb[2], pb[3] });
 			double ax=pa[0].X;double ay=pa[0].Y;
 			double bx=pa[1].X;double by=pa[1].Y;
 			double cx=pa[2].X;double cy=pa[2].Y;

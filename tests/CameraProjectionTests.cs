@@ -96,6 +96,12 @@ namespace melveLia.Math3D.Tests
 			var many = CmosSensor.RollingShutterModelDistortion(null, null, -1, -1, 1, 1, new[] { new Point3D(0, 0, -2) },
 				Matrix4.TranslationMatrix(0, 0.2f, 0), Point3D.Origin);
 			Near(rsd.LineLatency, many[0].LineLatency, 1e-5f);
+
+			// A caller's delegate may hand back one stored matrix: a sensor at rest sees (0,0,−2) at row 0.6.
+			var still = Matrix4.Identity;
+			var rest = CmosSensor.RollingShutterModelDistortion(t => still, null, Matrix4.TranslationMatrix(0.1f, 0.2f, 0), -2, -1, 1, new Point3D(0, 0, -2));
+			Near(0.6f, rest.LineLatency, 1e-5f);
+			Near(Matrix4.Identity.TransformPoint(new Point3D(1, 2, 3)), still.TransformPoint(new Point3D(1, 2, 3)));
 		}
 
 		[Fact]
@@ -109,6 +115,13 @@ namespace melveLia.Math3D.Tests
 			var rsd = new CmosSensor.RsDistortion();
 			CmosSensor.RollingShutterModelDistortionTimeAtTime(rsd, 1, null, null, -1, -1, 1, 1, anchor, Point3D.Origin, quarter, anchor);
 			Near(anchor, rsd.VirtualWorldPoint);
+
+			// Half way through, the point 0.8 above the anchor has turned 45° about it.
+			var half = anchor + new Point3D(-0.8f * MathF.Sqrt(0.5f), 0.8f * MathF.Sqrt(0.5f), 0);
+			var above = anchor + new Point3D(0, 0.8f, 0);
+			Near(half, new CmosSensor.RollingShutterMatrixAtTime(Point3D.Origin, quarter, anchor).MatrixAtTime(0.5f).TransformPoint(above));
+			CmosSensor.RollingShutterModelDistortionTimeAtTime(rsd, 0.5f, null, null, -1, -1, 1, 1, above, Point3D.Origin, quarter, anchor);
+			Near(half, rsd.VirtualWorldPoint);
 		}
 	}
 }

@@ -44,6 +44,10 @@ namespace melveLia.Math3D.Tests
 			// A large square is not singular: large pivots are fine.
 			var big = new[] { P(0, 0), P(20000, 0), P(20000, 20000), P(0, 20000) };
 			Maps(Homography.P4_M33(big, big), big, big, 1e-1f);
+			// A first diagonal that stands vertical (pa[0].X == pa[2].X) is still a valid quad.
+			var diamond = new[] { P(5, 0), P(10, 5), P(5, 10), P(0, 5) };
+			var moved = diamond.Select(new Matrix4(1.1f, 0.1f, 3, 0, -0.05f, 0.95f, -2, 0, 0.001f, 0.0005f, 1, 0, 0, 0, 0, 1).Transform3x3Point).ToArray();
+			Maps(Homography.P4_M33(diamond, moved), diamond, moved);
 		}
 
 		[Fact]
@@ -122,6 +126,8 @@ namespace melveLia.Math3D.Tests
 			var diag = new float[2, 2];
 			Assert.True(CSquarePseudoInverse.PInv(new float[,] { { 0, 0 }, { 0, 1 } }, diag));
 			Assert.Equal(new float[,] { { 0, 0 }, { 0, 1 } }, diag);
+			Assert.True(CSquarePseudoInverse.PInv(new float[2, 2], diag));
+			Assert.Equal(new float[2, 2], diag);
 
 			var t = LA.Transpose(new float[,] { { 1, 2, 3 }, { 4, 5, 6 } });
 			Assert.Equal(new float[,] { { 1, 4 }, { 2, 5 }, { 3, 6 } }, t);
