@@ -101,7 +101,7 @@ namespace melveLia.Math3D.Tests
 			var still = Matrix4.Identity;
 			var rest = CmosSensor.RollingShutterModelDistortion(t => still, null, Matrix4.TranslationMatrix(0.1f, 0.2f, 0), -2, -1, 1, new Point3D(0, 0, -2));
 			Near(0.6f, rest.LineLatency, 1e-5f);
-			Near(Matrix4.Identity.TransformPoint(new Point3D(1, 2, 3)), still.TransformPoint(new Point3D(1, 2, 3)));
+			Near(Matrix4.Identity, still);
 		}
 
 		[Fact]

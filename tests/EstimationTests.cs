@@ -27,13 +27,12 @@ namespace melveLia.Math3D.Tests
 			var h = Homography.P4_M33(pa, pb);
 			Maps(h, pa, pb);
 
-			var truth = new Matrix4(1.1f, 0.1f, 3, 0, -0.05f, 0.95f, -2, 0, 0.001f, 0.0005f, 1, 0, 0, 0, 0, 1);
 			var rnd = new Random(3);
 			var a = Enumerable.Range(0, 10).Select(i => P((float)rnd.NextDouble() * 100, (float)rnd.NextDouble() * 100)).ToArray();
-			var b = a.Select(truth.Transform3x3Point).ToArray();
+			var b = a.Select(H1.Transform3x3Point).ToArray();
 			var ls = Homography.LS_M33(a, b, Eigen);
 			Maps(ls, a, b, 1e-2f);
-			Near(truth[2, 0], ls[2, 0], 1e-5f);
+			Near(H1[2, 0], ls[2, 0], 1e-5f);
 		}
 
 		[Fact]
@@ -46,7 +45,7 @@ namespace melveLia.Math3D.Tests
 			Maps(Homography.P4_M33(big, big), big, big, 1e-1f);
 			// A first diagonal that stands vertical (pa[0].X == pa[2].X) is still a valid quad.
 			var diamond = new[] { P(5, 0), P(10, 5), P(5, 10), P(0, 5) };
-			var moved = diamond.Select(new Matrix4(1.1f, 0.1f, 3, 0, -0.05f, 0.95f, -2, 0, 0.001f, 0.0005f, 1, 0, 0, 0, 0, 1).Transform3x3Point).ToArray();
+			var moved = diamond.Select(H1.Transform3x3Point).ToArray();
 			Maps(Homography.P4_M33(diamond, moved), diamond, moved);
 		}
 

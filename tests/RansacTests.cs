@@ -14,7 +14,6 @@ namespace melveLia.Math3D.Tests
 		static readonly string[] Modes = { "MAD", "MLE", "RANSAC", "MultiMLE" };
 		// Every fifth of 50 points is an outlier.
 		static readonly List<int> Inliers = Enumerable.Range(0, 50).Where(i => i % 5 != 4).ToList();
-		static readonly Matrix4 H1 = new Matrix4(1.1f, 0.1f, 3, 0, -0.05f, 0.95f, -2, 0, 0.001f, 0.0005f, 1, 0, 0, 0, 0, 1);
 		static readonly Matrix4 H2 = new Matrix4(0.9f, -0.1f, 1, 0, 0.05f, 1.05f, 4, 0, -0.0005f, 0.001f, 1, 0, 0, 0, 0, 1);
 
 		static (List<Point2D> from, List<Point2D> to) Pairs(Func<Point2D, Point2D> map, int seed)

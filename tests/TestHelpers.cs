@@ -10,6 +10,11 @@ namespace melveLia.Math3D.Tests
 	static class TestHelpers
 	{
 		/// <summary>
+		/// A homography with mild perspective; the estimation tests map points with it.
+		/// </summary>
+		public static readonly Matrix4 H1 = new Matrix4(1.1f, 0.1f, 3, 0, -0.05f, 0.95f, -2, 0, 0.001f, 0.0005f, 1, 0, 0, 0, 0, 1);
+
+		/// <summary>
 		/// The caller-supplied eigen solver: eigenvector of the smallest eigenvalue of a symmetric
 		/// matrix (MathNet sorts the eigenvalues ascending).
 		/// </summary>
