@@ -298,7 +298,7 @@ namespace melveLia.Math3D
                         {
                             t1 = (t1 - ds) / 2;
                             t2 = -t2 * t3;
-                            if (ts * t1 - t2 > 0)
+                            if (t1 * t1 - t2 > 0)
                                 t1_ = (float)Math.Sqrt(t1 * t1 - t2);
                             else
                                 t1_ = 0;

@@ -395,20 +395,22 @@ namespace melveLia.Math3D
         #region Utils
 
         /// <summary>
-        /// pointMask must be at least as long as points.
+        /// Points past the end of pointMask are left out, as the least-median fits mask only the
+        /// first count points.
         /// </summary>
         public static Point2D[] FilterOutPoints ( Point2D[] points, bool[] pointMask )
         {
             int count = 0;
+            int length = Math.Min(points.Length, pointMask.Length);
 
-            for ( int i = 0; i < points.Length; ++ i )
+            for ( int i = 0; i < length; ++ i )
                 if ( pointMask[i] )
                     count ++;
 
             var points2 = new Point2D[count];
 
             count = 0;
-            for ( int i = 0; i < points.Length; ++ i )
+            for ( int i = 0; i < length; ++ i )
                 if ( pointMask[i] )
                     points2[count++] = points[i];
 
@@ -484,7 +486,7 @@ namespace melveLia.Math3D
                 return 0;
 
             if ( v.Length == 1 )
-                return v[0];
+                return 0;
 
             float   median = Median(v);
             var     v2     = new float[v.Length];

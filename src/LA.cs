@@ -281,12 +281,12 @@ namespace melveLia.Math3D
 
         /// <summary>
         /// Result is written row by row while b is still being read. Passing the same array as b
-        /// and Result would feed overwritten entries into later rows. Result needs at least as many
-        /// elements as a has rows, or the write throws IndexOutOfRangeException.
+        /// and Result would feed overwritten entries into later rows. b needs as many elements as a
+        /// has columns and Result at least as many as a has rows, or ArgumentException is thrown.
         /// </summary>
         public static void Multiply(float[,] a, float[] b, float[] Result)
         {
-            if (a.GetLength(1) != b.Length && Result.Length == a.GetLength(0))
+            if (a.GetLength(1) != b.Length || Result.Length < a.GetLength(0))
                 throw new ArgumentException("Dimensions of matrix and vector do not match.");
 
             int ra = a.GetLength(0);
@@ -321,7 +321,7 @@ namespace melveLia.Math3D
         /// </summary>
         public static void Multiply(double[,] a, double[] b, double[] Result)
         {
-            if (a.GetLength(1) != b.Length && Result.Length == a.GetLength(0))
+            if (a.GetLength(1) != b.Length || Result.Length < a.GetLength(0))
                 throw new ArgumentException("Dimensions of matrix and vector do not match.");
 
             int ra = a.GetLength(0);

@@ -167,14 +167,17 @@ namespace melveLia.Math3D
                         // Zero-length steps, such as repeated points, add nothing.
                         if (l > 0) {
                             // Example: l=10 and segmLen=3 give steps=4. That adds p0, then points
-                            // at 1/3, 2/3 and 3/3 of v, the last being p1. The next segment adds
-                            // that same point again as its p0.
+                            // at 1/3, 2/3 and 3/3 of v, the last being p1. The next segment starts
+                            // from that point without adding it again.
                             int steps = 1 + (int)(l / segmLen);
-                            lst.Add(p0);
+                            if (lst.Count == 0)
+                                lst.Add(p0);
                             if (steps > 1) { // 1 -> no additional points
                                 for (int i = 1; i < steps; i++) {
                                     lst.Add(p0 + v * (float)i / (float)(steps - 1));
                                 }
+                            } else {
+                                lst.Add(p1);
                             }
                         }
                         p0 = p1;

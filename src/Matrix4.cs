@@ -420,10 +420,13 @@ namespace melveLia.Math3D
             return new Matrix4((float)(0.0), -v.Z, v.Y, (float)(0.0), v.Z, (float)(0.0), -v.X, (float)(0.0), -v.Y, v.X, (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0));
         }
 
+        /// <summary>
+        /// Each axis is skewed by the next one: x by y, y by z and z by x.
+        /// </summary>
         public static Matrix4 SkewMatrix(float skewX, float skewY, float skewZ)
         {
 
-            return new Matrix4((float)(1.0), skewX, (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0));
+            return new Matrix4((float)(1.0), skewX, (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0), skewY, (float)(0.0), skewZ, (float)(0.0), (float)(1.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0));
         }
 
         /// <summary>
@@ -1400,9 +1403,15 @@ namespace melveLia.Math3D
             return false;
         }
 
+        /// <summary>
+        /// Built from the elements, as Equals compares them.
+        /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 0;
+            foreach (float v in M)
+                hash += v.GetHashCode();
+            return hash;
         }
 
         /// <summary>

@@ -122,7 +122,7 @@ namespace melveLia.Math3D
 			//At 1.0f always products the identity plane(the normalized vector(0.0f,0.0f,1.0f) can interpret as z=1.0f-plane)
 			var u1=Point3D.Cross(Point3D.UnitZ,Normal);//the result also the rotation axis, never becomes the x-unit-vector is initial
 			if(u1.Length<0.000001f)
-				return (Point3D.UnitX,Point3D.UnitY); //no rotation, return the initial vectors
+				return Normal.Z<0?(Point3D.UnitX,-Point3D.UnitY):(Point3D.UnitX,Point3D.UnitY); //no rotation, return the initial vectors; along -Z, the half turn about X
 			// For unit vectors, the chord length |N-Z| equals 2·sin(θ/2), so θ = 2·asin(d).
 			// Example: N = X gives a chord of √2, d ≈ 0.707 and θ = 90°.
 			var d=Point3D.Distance(Normal,Point3D.UnitZ)/2.0f;   //the rotation axis must be seen as a center, therefore the division with 2
@@ -152,8 +152,9 @@ namespace melveLia.Math3D
 			// The order of the cross product here is the reverse of GetTrackballUVVectors, so the
 			// rotation axis has the opposite sign.
 			var axis=Point3D.Cross(this.Normal,Point3D.UnitZ);
+			// Along -Z the axis vanishes too, but the normal needs a half turn, taken about X.
 			if(axis.Length<0.000001f)
-				mat=Matrix4.Identity;  //無回転の場合は、回転軸ベクトルの長さは限りなく0になる
+				mat=this.Normal.Z<0?Matrix4.RotationMatrix((float)Math.PI,Point3D.UnitX):Matrix4.Identity;  //無回転の場合は、回転軸ベクトルの長さは限りなく0になる
 			else
 			{
 				var dist=Point3D.Distance(this.Normal,Point3D.UnitZ)/2.0f;

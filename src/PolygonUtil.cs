@@ -76,11 +76,13 @@ namespace melveLia.Math3D
                 if (LineUtil.Intersect(polygon[i], polygon[next], p, extreme))
                 {
                     // If the point 'p' is colinear with line segment 'i-next',
-                    // then check if it lies on segment. If it lies, return true,
-                    // otherwise false
-                    if (LineUtil.IntersectOrientation(polygon[i], p, polygon[next]) == 0)
-                        return LineUtil.IsIntersectSegment(polygon[i], p, polygon[next]);
-                    count++;
+                    // then check if it lies on segment. If it lies, return true
+                    if (LineUtil.IntersectOrientation(polygon[i], p, polygon[next]) == 0 && LineUtil.IsIntersectSegment(polygon[i], p, polygon[next]))
+                        return true;
+                    // An edge counts only if exactly one end lies above the ray, so a vertex on
+                    // the ray is crossed once and an edge along the ray not at all.
+                    if ((polygon[i].Y > p.Y) != (polygon[next].Y > p.Y))
+                        count++;
                 }
                 i = next;
             } while (i != 0);

@@ -455,11 +455,11 @@ namespace melveLia.Math3D
         /// <returns>quaternion interpolated between <b>quatA</b> and <b>quatB</b>. </returns>
         public static Quaternion Slerp(Quaternion quatA, Quaternion quatB, double scale, bool useShortestPath)
         {
-            // Both inputs are assumed to be unit length. Otherwise the dot product can leave [-1,
-            // 1] and Acos returns NaN.
+            // Both inputs are assumed to be unit length. Rounding can still leave the dot product
+            // just outside [-1, 1], so Acos takes it clamped instead of returning NaN.
             float cos = Dot(quatA, quatB);//cos of angle (scalar product, since normalized)
             double sinScaleAngle, sinAngle;
-            double angle = Math.Acos(cos);
+            double angle = Math.Acos(Math.Clamp(cos, -1f, 1f));
             // For almost-equal inputs sin(angle) is near zero and the weights below would divide
             // by it, so quatA is returned as is.
             if (Math.Abs(angle) < 0.000001)
@@ -1322,9 +1322,9 @@ namespace melveLia.Math3D
         public bool Equals(Quaternion rhs, float toleranceAngle)
         {
             // The angle compared is the half-angle between the two rotations as 4D vectors, and
-            // both must be unit length. A dot product outside [-1, 1] makes Acos return NaN, which
-            // compares false.
-            return Math.Abs(Math.Acos(Dot(this, rhs))) <= toleranceAngle;
+            // both must be unit length. The dot product is clamped to [-1, 1], as rounding can
+            // leave it just outside, where Acos would return NaN.
+            return Math.Abs(Math.Acos(Math.Clamp(Dot(this, rhs), -1f, 1f))) <= toleranceAngle;
         }
 
         #endregion

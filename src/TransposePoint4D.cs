@@ -174,7 +174,9 @@ namespace melveLia.Math3D
 		public static bool operator ==(TransposePoint4D a, TransposePoint4D b)
 		{
 			// Exact float comparison with no tolerance, so a NaN component makes the vectors
-			// unequal even to themselves.
+			// unequal even to themselves. A null side is equal only to another null.
+			if ((object)a == null || (object)b == null)
+				return (object)a == (object)b;
 			if (a.X == b.X && a.Y == b.Y && a.Z == b.Z)
 			{
 				return a.W == b.W;
@@ -184,6 +186,8 @@ namespace melveLia.Math3D
 
 		public static bool operator !=(TransposePoint4D a, TransposePoint4D b)
 		{
+			if ((object)a == null || (object)b == null)
+				return (object)a != (object)b;
 			if (a.X != b.X || a.Y != b.Y || a.Z != b.Z)
 			{
 				return true;
@@ -193,7 +197,7 @@ namespace melveLia.Math3D
 
 		public override bool Equals(object obj)
 		{
-			return base.Equals(obj);
+			return obj is TransposePoint4D && this == (TransposePoint4D)obj;
 		}
 
 		public static TransposePoint4D operator *(TransposePoint4D a, float b)

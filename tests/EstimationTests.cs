@@ -85,6 +85,9 @@ namespace melveLia.Math3D.Tests
 			Assert.All(Enumerable.Range(0, 12).Where(i => mask[i]), i => Assert.True(inliers[i]));
 			Close(G.FindAffine2DTransformRANSACmE(from, to, G.Attr.All, out mask), 0.05f);
 			Assert.All(Enumerable.Range(0, 12).Where(i => mask[i]), i => Assert.True(inliers[i]));
+			// Only the first 8 pairs take part.
+			Close(G.FindAffine2DTransformLMedS(from, to, 8, G.Attr.All, out mask), 0.005f);
+			Assert.Equal(inliers.Take(8), mask);
 		}
 
 		[Fact]
@@ -133,6 +136,9 @@ namespace melveLia.Math3D.Tests
 			Assert.Equal(new double[] { 5, 11 }, LA.Multiply(new double[,] { { 1, 2 }, { 3, 4 } }, new double[] { 1, 2 }));
 			Assert.Equal(6f, LA.AbsMax(new float[] { 1, -6, 3 }));
 			Assert.Throws<ArgumentException>(() => LA.Multiply(new float[2, 3], new float[2, 3]));
+			// A wrong-length vector is refused even when Result is longer than a's row count.
+			Assert.Throws<ArgumentException>(() => LA.Multiply(new float[2, 2], new float[3], new float[3]));
+			Assert.Throws<ArgumentException>(() => LA.Multiply(new double[2, 2], new double[1], new double[3]));
 		}
 	}
 }

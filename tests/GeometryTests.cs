@@ -33,6 +33,9 @@ namespace melveLia.Math3D.Tests
 			Near(hit, np.PointAtUV(uv));
 			Near(hit, np.ToLatitudeMatrix().TransformPoint(new Point3D(uv, 0)));
 			Near(5f, np.OrthogonalSubjectDistance(new Point3D(3, 4, 6)));
+			// A normal along -Z needs a half turn: the trackball matrix's Z axis is the normal.
+			var down = new NormalPlane3D(new Point3D(1, 2, 3), new Point3D(0, 0, -1)).ToTrackballMatrix();
+			Near(new Point3D(1, 2, 2), down.TransformPoint(Point3D.UnitZ));
 
 			var plane = new Plane3D(new Point3D(0, 0, 5), Point3D.UnitX, Point3D.UnitY);
 			Assert.True(new Line3D(new Point3D(1, 1, 0), Point3D.UnitZ).Intersect(plane, out var s));
@@ -65,6 +68,7 @@ namespace melveLia.Math3D.Tests
 			var steps = LineUtil.ToPoints(Point3D.Origin, new Point3D(10, 0, 0), 3);
 			Assert.Equal(4, steps.Length);
 			Near(new Point3D(10, 0, 0), steps[3]);
+			Assert.Equal(new[] { Point3D.Origin, Point3D.UnitX }, LineUtil.ToPoints(Point3D.Origin, Point3D.UnitX, 3));
 
 			var hull = HullUtil.ConvexHull(new[] { P(0, 0), P(2, 0), P(1, 1), P(2, 2), P(0, 2) });
 			Assert.Equal(4, hull.Length);
@@ -77,6 +81,9 @@ namespace melveLia.Math3D.Tests
 			Assert.Equal(1, PolygonUtil.ConvexOrientation(LShape));
 			Assert.True(PolygonUtil.Contains(LShape, P(0.5f, 1.5f)));
 			Assert.False(PolygonUtil.Contains(LShape, P(1.5f, 1.5f)));
+			// The ray to the right passes through the vertex (2,1), then along the edge (3,1)-(2,1).
+			Assert.True(PolygonUtil.Contains(new[] { P(1, 0), P(2, 1), P(1, 2), P(0, 1) }, P(1, 1)));
+			Assert.True(PolygonUtil.Contains(new[] { P(0, 0), P(4, 0), P(4, 1), P(3, 1), P(3, 3), P(0, 3) }, P(1, 1)));
 			Assert.False(PolygonUtil.IsConvex(LShape));
 			Assert.True(PolygonUtil.IsConvex(hull));
 			Assert.Equal(new Point3D[] { Point3D.Origin, Point3D.UnitX, Point3D.Origin }, PolygonUtil.CloseContoure(new[] { Point3D.Origin, Point3D.UnitX }));

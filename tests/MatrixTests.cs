@@ -84,6 +84,16 @@ namespace melveLia.Math3D.Tests
 			Assert.Equal(4f, outer[0, 3]);
 			Assert.Equal(8f, outer[3, 3]);
 			Assert.Equal(new Point4D(1, 2, 3, 5), m * new Point4D(1, 2, 3, 3));
+
+			Assert.Contains(new TransposePoint4D(1, 2, 3, 4), new HashSet<TransposePoint4D> { new TransposePoint4D(1, 2, 3, 4) });
+			Assert.False(row == null);
+			Assert.True(row != null);
+		}
+
+		[Fact]
+		public void SkewMatrix_SkewsEachAxisByTheNext()
+		{
+			Near(new Point3D(1, 3, 4), Matrix4.SkewMatrix(0, 2, 3).TransformPoint(new Point3D(1, 1, 1)));
 		}
 
 		[Fact]

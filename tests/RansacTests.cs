@@ -90,6 +90,18 @@ namespace melveLia.Math3D.Tests
 		}
 
 		[Fact]
+		public void Search_KeepsItsBestModel_WhenLaterSamplesFailToSolve()
+		{
+			var rnd = new Random(6);
+			var pa = Enumerable.Range(0, 20).Select(i => new Point2D((float)rnd.NextDouble() * 100, (float)rnd.NextDouble() * 100)).ToList();
+			var pb = pa.Select(H1.Transform3x3Point).ToList();
+			// The first sample finds the model; the caller's eigen solver then fails for 100 samples.
+			int calls = 0;
+			var est = new CHomographyEstimator(m => ++calls >= 2 && calls <= 101 ? null : Eigen(m));
+			Assert.True(Close(H1, est.MLE(pa, pb)));
+		}
+
+		[Fact]
 		public void DeepHomographyEstimator_AllModes()
 		{
 			var (a0, b0) = Pairs(H1.Transform3x3Point, 2);

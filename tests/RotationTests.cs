@@ -33,6 +33,10 @@ namespace melveLia.Math3D.Tests
 			SameRotation(q45, Quaternion.NLerp(Quaternion.Identity, q, 0.5f));
 			SameRotation(q, Quaternion.Squad(Quaternion.Identity, q45, q45, q, 1));
 			SameRotation(q, q.Log().Exp());
+			// A unit quaternion whose float dot product with itself rounds above 1.
+			var r = new Quaternion(0.32757607f, 0.6561771f, 0.10341269f, 0.67188656f);
+			Assert.Equal(r, Quaternion.Slerp(r, r, 0.5));
+			Assert.True(r.Equals(r, 1e-3f));
 			SameRotation(Quaternion.Identity, q * q.Inverse());
 
 			var e = Quaternion.FromEulerAngles(0.2f, -0.7f, 0.4f).ToEulerAngles();

@@ -406,8 +406,9 @@ namespace melveLia.Math3D.RANSAC
 
             for (iSolveCnt = 0; iSolveCnt < forIters; iSolveCnt++)
             {
+                // No further sample solves: the search ends with the best model found so far.
                 if (!SolveNext(ctx.Tr, crtIndices))
-                    return false;
+                    break;
 
                 ctx.Working.Update(ctx.Tr, SourceData, ctx.SourceIndices);
 
