@@ -8,7 +8,7 @@ namespace melveLia.Math3D.Tests
 {
 	public class CameraProjectionTests
 	{
-		// J4: a camera pose gives the view matrix and reports its changes.
+		// A camera pose gives the view matrix and reports its changes.
 		[Fact]
 		public void CameraLocation_ViewMatrixAndEvents()
 		{
@@ -31,7 +31,7 @@ namespace melveLia.Math3D.Tests
 			Assert.Equal(5, any);
 		}
 
-		// J5: view and projection matrices map points to the viewport.
+		// View and projection matrices map points to the viewport.
 		[Fact]
 		public void Projection_LookAtFrustumAndViewport()
 		{
@@ -81,7 +81,7 @@ namespace melveLia.Math3D.Tests
 			Near(new Point3D(0, 0, -5), Projection.RightEyeLookAtMatrix(new Point3D(0, 0, 5), Point3D.Origin, Point3D.UnitY, 2).TransformPoint(new Point3D(1, 0, 0)));
 		}
 
-		// J15: a point seen by a moving rolling-shutter sensor lands on the row read at its own time.
+		// A point seen by a moving rolling-shutter sensor lands on the row read at its own time.
 		[Fact]
 		public void RollingShutter_SolvesRowTimeFixedPoint()
 		{

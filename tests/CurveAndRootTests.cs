@@ -10,7 +10,7 @@ namespace melveLia.Math3D.Tests
 	{
 		static readonly float[] X = { 0, 1, 2, 3 }, Y = { 0, 1, 0, 1 };
 
-		// J9: natural and clamped splines; values worked out from the second-derivative form
+		// Natural and clamped splines; values worked out from the second-derivative form
 		// (natural: M1 = −4, M2 = 4) and from Hermite segments (clamped: slopes 2, −0.6, 0.4, −1).
 		[Fact]
 		public void CubicSpline_NaturalAndClamped()
@@ -37,7 +37,7 @@ namespace melveLia.Math3D.Tests
 			Assert.Throws<Exception>(() => new CubicSpline(X, Y, float.PositiveInfinity, 0));
 		}
 
-		// J9: Bezier points, derivatives, split and search.
+		// Bezier points, derivatives, split and search.
 		[Fact]
 		public void CubicBezier_EvaluateSplitAndSearch()
 		{
@@ -59,7 +59,7 @@ namespace melveLia.Math3D.Tests
 			Near(p1, curve.P(2f));
 		}
 
-		// J11: polynomial roots.
+		// Polynomial roots.
 		[Fact]
 		public void Roots_QuadraticAndCubic()
 		{

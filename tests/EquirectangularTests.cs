@@ -10,7 +10,7 @@ namespace melveLia.Math3D.Tests
 {
 	public class EquirectangularTests
 	{
-		// J10: both EquirectangularUtil classes, the global one and the one in melveLia.Math3D.
+		// Both EquirectangularUtil classes, the global one and the one in melveLia.Math3D.
 		[Theory, InlineData(true), InlineData(false)]
 		public void Equirectangular_MapsSphereScreenAndTexture(bool globalClass)
 		{

@@ -18,7 +18,7 @@ namespace melveLia.Math3D.Tests
 				Near(to[i], h.Transform3x3Point(from[i]), tol);
 		}
 
-		// J12: four-point and least-squares homographies, and the similarity fit with its robust variants.
+		// Four-point and least-squares homographies, and the similarity fit with its robust variants.
 		[Fact]
 		public void Homography_FourPointAndLeastSquares()
 		{
@@ -113,7 +113,7 @@ namespace melveLia.Math3D.Tests
 			Assert.Equal(0f, G.Median(new float[0]));
 		}
 
-		// J13: pseudo-inverse of square matrices, singular ones included.
+		// Pseudo-inverse of square matrices, singular ones included.
 		[Fact]
 		public void PseudoInverse_RegularAndSingular()
 		{

@@ -14,7 +14,7 @@ namespace melveLia.Math3D.Tests
 		// Counter-clockwise L shape of area 3.
 		static readonly Point2D[] LShape = { P(0, 0), P(2, 0), P(2, 1), P(1, 1), P(1, 2), P(0, 2) };
 
-		// J6: planes and lines in 3D.
+		// Planes and lines in 3D.
 		[Fact]
 		public void Planes_FitIntersectAndProject()
 		{
@@ -58,7 +58,7 @@ namespace melveLia.Math3D.Tests
 			Assert.False(new Line3D(Point3D.Origin, Point3D.UnitX).Intersect(plane, out _));
 		}
 
-		// J7: 2D/3D geometry utilities.
+		// 2D/3D geometry utilities.
 		[Fact]
 		public void Utilities_2D3D()
 		{
@@ -136,7 +136,7 @@ namespace melveLia.Math3D.Tests
 			Assert.False(LineUtil.Intersect(P(0, 0), P(2, 0), P(3, 0), P(4, 0)));
 		}
 
-		// J8: ear clipping of a counter-clockwise polygon.
+		// Ear clipping of a counter-clockwise polygon.
 		[Fact]
 		public void Triangulation_CoversPolygon()
 		{

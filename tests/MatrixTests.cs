@@ -17,7 +17,7 @@ namespace melveLia.Math3D.Tests
 			return r;
 		}
 
-		// J1: compose, invert, transform, transpose and serialize a 4x4 matrix.
+		// Compose, invert, transform, transpose and serialize a 4x4 matrix.
 		[Fact]
 		public void Matrix4_ComposeInvertTransformAndParse()
 		{
@@ -142,7 +142,7 @@ namespace melveLia.Math3D.Tests
 			Assert.Throws<Exception>(() => Matrix4.ScaleMatrix(1, 0, 1).Inverse());
 		}
 
-		// J2: edit a transform through the component, rotating about its anchor.
+		// Edit a transform through the component, rotating about its anchor.
 		[Fact]
 		public void ModifierComponent_EditsAboutAnchorAndNotifies()
 		{

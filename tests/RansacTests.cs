@@ -61,7 +61,7 @@ namespace melveLia.Math3D.Tests
 			}
 		}
 
-		// J14: each estimator recovers the model that made the data, and its inliers.
+		// Each estimator recovers the model that made the data, and its inliers.
 		[Fact]
 		public void HomographyEstimator_AllModes_AndResultData()
 		{

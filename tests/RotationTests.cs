@@ -15,7 +15,7 @@ namespace melveLia.Math3D.Tests
 			Assert.True(Math.Abs(Quaternion.Dot(expected, actual)) > 1 - 1e-5, $"expected {expected}, got {actual}");
 		}
 
-		// J3: rotations as quaternions.
+		// Rotations as quaternions.
 		[Fact]
 		public void Quaternion_RotatesConvertsAndInterpolates()
 		{
@@ -71,7 +71,7 @@ namespace melveLia.Math3D.Tests
 			SameRotation(Quaternion.Identity, Quaternion.FromRodrigues(new Rodrigues(Point3D.Origin)));
 		}
 
-		// J16: a trackball drag turns the sphere point under the old location onto the new one.
+		// A trackball drag turns the sphere point under the old location onto the new one.
 		[Fact]
 		public void Trackball_TurnsOldSpherePointOntoNew()
 		{
