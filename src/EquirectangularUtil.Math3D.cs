@@ -13,8 +13,8 @@ namespace melveLia.Math3D {
 		/// <summary>Gets full (360) horizontal/vertical FOV in radians
 		/// </summary>
 		public static Point2D FullFisheyeRadians() {
-			// These are 2 pi and pi as floats: a full 360 by 180 degree equirectangular span.
-			return new Point2D(6.2831855f, 3.1415927f);
+			// A full 360 by 180 degree equirectangular span.
+			return new Point2D((float)Math.PI * 2, (float)Math.PI);
 		}
 
 		/// <summary>Calculates fisheye FOV in radians from relative FOV value
@@ -22,7 +22,7 @@ namespace melveLia.Math3D {
 		/// <param name="v">relative fov value, with 1 being full</param>
 		/// <returns>horizontal/vertical FOV in radians</returns>
 		public static Point2D FisheyeRadians(float v) {
-			return new Point2D(v * 6.2831855f, v * 3.1415927f);
+			return new Point2D(v * (float)Math.PI * 2, v * (float)Math.PI);
 		}
 
 		#endregion
@@ -43,13 +43,12 @@ namespace melveLia.Math3D {
 			float cosTheta = (float)Math.Cos(theta);
 			float sinPhi = (float)Math.Sin(phi);
 			float cosPhi = (float)Math.Cos(phi);
-			// The components are stored as (z, y, x), so theta = 0, phi = 0 gives (0, 0, 1):
-			// forward is +Z, and theta = pi/2 gives +X. CartToSphere uses Atan2(X, Z) to undo
-			// exactly this layout.
-			float z = sinTheta * cosPhi;
-			float x = cosTheta * cosPhi;
+			// theta = 0, phi = 0 gives (0, 0, 1): forward is +Z, and theta = pi/2 gives +X.
+			// CartToSphere uses Atan2(X, Z) to undo exactly this layout.
+			float x = sinTheta * cosPhi;
+			float z = cosTheta * cosPhi;
 			float y = sinPhi;
-			return new Point3D(z, y, x);
+			return new Point3D(x, y, z);
 		}
 
 		public static Point3D SphereToCart3D(Point2D p) { return SphereToCart3D(p.X, p.Y); }
@@ -293,18 +292,18 @@ namespace melveLia.Math3D {
 		/// <param name="figureDepth">the equalization depth point (=center of object)</param>
 		/// <returns>horizontal pupil shift, in radians</returns>
 		public static float PupilThetaDepthAngleOffset(Point3D eyeOrigin, float figureDepth) {
-			// The target shares the eye's X and Y, so si is the eye's straight-ahead direction.
+			// The target shares the eye's X and Y, so ahead is the eye's straight-ahead direction.
 			// Only its direction matters; the 0.5 depth does not.
 			Point3D target = new Point3D(eyeOrigin.X, eyeOrigin.Y, 0.5f);
 			Point3D subject = new Point3D(0, 0, figureDepth);
-			Point3D si = target - eyeOrigin;
-			Point3D tibi = subject - eyeOrigin;
-			si.Normalizing();
-			tibi.Normalizing();
+			Point3D ahead = target - eyeOrigin;
+			Point3D toSubject = subject - eyeOrigin;
+			ahead.Normalizing();
+			toSubject.Normalizing();
 			// This is the angle between looking straight ahead and looking at the object centred
 			// at (0, 0, figureDepth). For example, pupil distance 0.064 and depth 1 give an eye X
 			// of 0.032 and a shift of about 0.032 rad.
-			float shift = (float)(Math.Acos(Point3D.Dot(si, tibi)));
+			float shift = (float)(Math.Acos(Point3D.Dot(ahead, toSubject)));
 			// An eye on the +X side gets a negative shift, so the two eyes turn in opposite
 			// directions.
 			if (eyeOrigin.X > 0) shift = -shift;

@@ -31,16 +31,16 @@ public static class EquirectangularUtil
     /// </summary>
     public static Point3D SphereToCart3D( float theta , float phi )
     {
-        float csTheta = (float) Math.Sin( theta );
-        float csThetaXZ = (float) Math.Cos( theta );
-        float csPhi = (float)Math.Sin(phi);
-        float csPhiXZ = (float)Math.Cos(phi);
+        float sinTheta = (float) Math.Sin( theta );
+        float cosTheta = (float) Math.Cos( theta );
+        float sinPhi = (float)Math.Sin(phi);
+        float cosPhi = (float)Math.Cos(phi);
 
-        float csTX = csPhiXZ * csTheta;
-        float csTZ = csPhiXZ * csThetaXZ;
-        float csTY = csPhi;
+        float x = cosPhi * sinTheta;
+        float z = cosPhi * cosTheta;
+        float y = sinPhi;
 
-        return new Point3D( csTX , csTY , csTZ );
+        return new Point3D( x , y , z );
     }
 
     /// <param name="p">Point2D whith x=theta=0..2PI and y=phi=-PI/2..PI/2</param>
@@ -61,15 +61,15 @@ public static class EquirectangularUtil
 
     public static Matrix4 SphereToRotationMatrix( float theta, float phi )
     {
-        float csTheta = (float) Math.Sin( theta );
-        float csThetaXZ = (float) Math.Cos( theta );
-        float csPhi = (float)Math.Sin(phi);
-        float csPhiXZ = (float)Math.Cos(phi);
+        float sinTheta = (float) Math.Sin( theta );
+        float cosTheta = (float) Math.Cos( theta );
+        float sinPhi = (float)Math.Sin(phi);
+        float cosPhi = (float)Math.Cos(phi);
 
         return Matrix4.Matrix3x3(
-            csThetaXZ,  -csPhi*csTheta,     csPhiXZ*csTheta ,
-            0.0f   ,    csPhiXZ     ,        csPhi ,
-            -csTheta,   -csPhi*csThetaXZ,    csPhiXZ*csThetaXZ );
+            cosTheta,  -sinPhi*sinTheta,     cosPhi*sinTheta ,
+            0.0f   ,    cosPhi     ,        sinPhi ,
+            -sinTheta,   -sinPhi*cosTheta,    cosPhi*cosTheta );
     }
 
     public static Matrix4 SphereToRotationMatrix( Point2D p )
