@@ -223,7 +223,7 @@ namespace melveLia.Math3D
 
         public static Matrix4 Matrix3x4(float a00, float a01, float a02, float a03, float a10, float a11, float a12, float a13, float a20, float a21, float a22, float a23)
         {
-            return new Matrix4(a00, a01, a02, a03, a10, a11, a12, a13, a20, a21, a22, a23, (float)0.0, (float)0.0, (float)0.0, (float)1.0);
+            return new Matrix4(a00, a01, a02, a03, a10, a11, a12, a13, a20, a21, a22, a23, 0f, 0f, 0f, 1f);
         }
 
         public static Matrix4 Matrix3x4(float[] a3x4)
@@ -233,7 +233,7 @@ namespace melveLia.Math3D
 
         public static Matrix4 Matrix3x3(float a00, float a01, float a02, float a10, float a11, float a12, float a20, float a21, float a22)
         {
-            return new Matrix4(a00, a01, a02, (float)0.0, a10, a11, a12, (float)0.0, a20, a21, a22, (float)0.0, (float)0.0, (float)0.0, (float)0.0, (float)1.0);
+            return new Matrix4(a00, a01, a02, 0f, a10, a11, a12, 0f, a20, a21, a22, 0f, 0f, 0f, 0f, 1f);
         }
 
         public static Matrix4 Matrix3x3(float[] a3x3)
@@ -247,7 +247,7 @@ namespace melveLia.Math3D
         /// </summary>
         public static Matrix4 Matrix2x3(float a00, float a01, float a02, float a10, float a11, float a12)
         {
-            return new Matrix4(a00, a01, a02, (float)0.0, a10, a11, a12, (float)0.0, (float)0.0, (float)0.0, (float)1.0, (float)0.0, (float)0.0, (float)0.0, (float)0.0, (float)1.0);
+            return new Matrix4(a00, a01, a02, 0f, a10, a11, a12, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 0f, 1f);
         }
 
         public static Matrix4 Matrix2x3(float[] a2x3)
@@ -257,7 +257,7 @@ namespace melveLia.Math3D
 
         public static Matrix4 Matrix2x2(float a00, float a01, float a10, float a11)
         {
-            return new Matrix4(a00, a01, (float)0.0, (float)0.0, a10, a11, (float)0.0, (float)0.0, (float)0.0, (float)0.0, (float)1.0, (float)0.0, (float)0.0, (float)0.0, (float)0.0, (float)1.0);
+            return new Matrix4(a00, a01, 0f, 0f, a10, a11, 0f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 0f, 1f);
         }
 
         public static Matrix4 Matrix2x2(float[] a2x2)
@@ -390,7 +390,7 @@ namespace melveLia.Math3D
         /// </summary>
         public static float SumElementDifference(Matrix4 a, Matrix4 b)
         {
-            float sum = (float)0.0;
+            float sum = 0f;
             for (int r = 0; r < 4; r++)
             {
                 for (int c = 0; c < 4; c++)
@@ -417,7 +417,7 @@ namespace melveLia.Math3D
         /// </summary>
         public static Matrix4 CrossMatrix(Point3D v)
         {
-            return new Matrix4((float)(0.0), -v.Z, v.Y, (float)(0.0), v.Z, (float)(0.0), -v.X, (float)(0.0), -v.Y, v.X, (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0));
+            return new Matrix4(0f, -v.Z, v.Y, 0f, v.Z, 0f, -v.X, 0f, -v.Y, v.X, 0f, 0f, 0f, 0f, 0f, 1f);
         }
 
         /// <summary>
@@ -426,7 +426,7 @@ namespace melveLia.Math3D
         public static Matrix4 SkewMatrix(float skewX, float skewY, float skewZ)
         {
 
-            return new Matrix4((float)(1.0), skewX, (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0), skewY, (float)(0.0), skewZ, (float)(0.0), (float)(1.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0));
+            return new Matrix4(1f, skewX, 0f, 0f, 0f, 1f, skewY, 0f, skewZ, 0f, 1f, 0f, 0f, 0f, 0f, 1f);
         }
 
         /// <summary>
@@ -461,12 +461,12 @@ namespace melveLia.Math3D
 
         public static Matrix4 FromColumns(Point3D c0, Point3D c1, Point3D c2)
         {
-            return new Matrix4(c0.X, c1.X, c2.X, (float)0.0, c0.Y, c1.Y, c2.Y, (float)0.0, c0.Z, c1.Z, c2.Z, (float)0.0, (float)0.0, (float)0.0, (float)0.0, (float)1.0);
+            return new Matrix4(c0.X, c1.X, c2.X, 0f, c0.Y, c1.Y, c2.Y, 0f, c0.Z, c1.Z, c2.Z, 0f, 0f, 0f, 0f, 1f);
         }
 
         public static Matrix4 FromColumns(PointF c0, PointF c1)
         {
-            return new Matrix4(c0.X, c1.X, (float)0.0, (float)0.0, c0.Y, c1.Y, (float)0.0, (float)0.0, (float)0.0, (float)0.0, (float)1.0, (float)0.0, (float)0.0, (float)0.0, (float)0.0, (float)1.0);
+            return new Matrix4(c0.X, c1.X, 0f, 0f, c0.Y, c1.Y, 0f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 0f, 1f);
         }
 
 
@@ -477,12 +477,12 @@ namespace melveLia.Math3D
 
         public static Matrix4 FromRows(Point3D r0, Point3D r1, Point3D r2)
         {
-            return new Matrix4(r0.X, r0.Y, r0.Z, (float)0.0, r1.X, r1.Y, r1.Z, (float)0.0, r2.X, r2.Y, r2.Z, (float)0.0, (float)0.0, (float)0.0, (float)0.0, (float)1.0);
+            return new Matrix4(r0.X, r0.Y, r0.Z, 0f, r1.X, r1.Y, r1.Z, 0f, r2.X, r2.Y, r2.Z, 0f, 0f, 0f, 0f, 1f);
         }
 
         public static Matrix4 FromRows(PointF r0, PointF r1)
         {
-            return new Matrix4(r0.X, r0.Y, (float)0.0, (float)0.0, r1.X, r1.Y, (float)0.0, (float)0.0, (float)0.0, (float)0.0, (float)1.0, (float)0.0, (float)0.0, (float)0.0, (float)0.0, (float)1.0);
+            return new Matrix4(r0.X, r0.Y, 0f, 0f, r1.X, r1.Y, 0f, 0f, 0f, 0f, 1f, 0f, 0f, 0f, 0f, 1f);
         }
 
         /// <summary>
@@ -490,7 +490,7 @@ namespace melveLia.Math3D
         /// </summary>
         public static Matrix4 TranslationMatrix(float tx, float ty, float tz)
         {
-            return new Matrix4((float)(1.0), (float)(0.0), (float)(0.0), tx, (float)(0.0), (float)(1.0), (float)(0.0), ty, (float)(0.0), (float)(0.0), (float)(1.0), tz, (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0));
+            return new Matrix4(1f, 0f, 0f, tx, 0f, 1f, 0f, ty, 0f, 0f, 1f, tz, 0f, 0f, 0f, 1f);
         }
 
         public static Matrix4 TranslationMatrix(Point3D t)
@@ -500,7 +500,7 @@ namespace melveLia.Math3D
 
         public static Matrix4 TranslationMatrix(Point2D t)
         {
-            return TranslationMatrix(t.X, t.Y, (float)0.0);
+            return TranslationMatrix(t.X, t.Y, 0f);
         }
 
         /// <summary>
@@ -513,13 +513,12 @@ namespace melveLia.Math3D
             Matrix4 r = new Matrix4();
             r.SetIdentity();
 
-            // invLength holds the axis length itself, and the divisions below normalize by it.
-            float invLength = (float)(System.Math.Sqrt(x * x + y * y + z * z));
-            if (invLength > (float)(0.0))
+            float length = (float)(System.Math.Sqrt(x * x + y * y + z * z));
+            if (length > 0f)
             {
-                x /= invLength;
-                y /= invLength;
-                z /= invLength;
+                x /= length;
+                y /= length;
+                z /= length;
                 float xx, yy, zz, xy, yz, zx, xs, ys, zs, ic;
                 float s = sinV;
                 float c = cosV;
@@ -527,7 +526,7 @@ namespace melveLia.Math3D
                 xx = x * x; yy = y * y; zz = z * z;
                 xy = x * y; yz = y * z; zx = z * x;
                 xs = x * s; ys = y * s; zs = z * s;
-                ic = (float)(1.0) - c;
+                ic = 1f - c;
                 r[0, 0] = ic * xx + c;
                 r[1, 0] = ic * xy - zs;
                 r[2, 0] = ic * zx + ys;
@@ -582,13 +581,13 @@ namespace melveLia.Math3D
             // The sine passed here is never negative; the turning direction comes from the
             // cross-product axis. For equal or opposite points the cross product is zero, and
             // RotationMatrix returns the identity.
-            return RotationMatrix((float)System.Math.Sqrt((float)(1.0) - dot2), dot, cross.X, cross.Y, cross.Z);
+            return RotationMatrix((float)System.Math.Sqrt(1f - dot2), dot, cross.X, cross.Y, cross.Z);
         }
 
 
         public static Matrix4 ScaleMatrix(float sx, float sy, float sz)
         {
-            return new Matrix4(sx, (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), sy, (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), sz, (float)(0.0), (float)(0.0), (float)(0.0), (float)(0.0), (float)(1.0));
+            return new Matrix4(sx, 0f, 0f, 0f, 0f, sy, 0f, 0f, 0f, 0f, sz, 0f, 0f, 0f, 0f, 1f);
         }
 
         public static Matrix4 ScaleMatrix(Point3D s)
@@ -601,7 +600,7 @@ namespace melveLia.Math3D
         /// </summary>
         public static Matrix4 ScaleMatrix(Point2D s)
         {
-            return ScaleMatrix(s.X, s.Y, (float)1.0);
+            return ScaleMatrix(s.X, s.Y, 1f);
         }
 
         public static Matrix4 ScaleMatrix(float s)
@@ -994,34 +993,34 @@ namespace melveLia.Math3D
                 mRow0[1] = M[0, 1];
                 mRow0[2] = M[0, 2];
                 mRow0[3] = M[0, 3];
-                mRow0[4] = (float)1.0;
-                mRow0[5] = (float)0.0;
-                mRow0[6] = (float)0.0;
-                mRow0[7] = (float)0.0;
+                mRow0[4] = 1f;
+                mRow0[5] = 0f;
+                mRow0[6] = 0f;
+                mRow0[7] = 0f;
                 mRow1[0] = M[1, 0];
                 mRow1[1] = M[1, 1];
                 mRow1[2] = M[1, 2];
                 mRow1[3] = M[1, 3];
-                mRow1[4] = (float)0.0;
-                mRow1[5] = (float)1.0;
-                mRow1[6] = (float)0.0;
-                mRow1[7] = (float)0.0;
+                mRow1[4] = 0f;
+                mRow1[5] = 1f;
+                mRow1[6] = 0f;
+                mRow1[7] = 0f;
                 mRow2[0] = M[2, 0];
                 mRow2[1] = M[2, 1];
                 mRow2[2] = M[2, 2];
                 mRow2[3] = M[2, 3];
-                mRow2[4] = (float)0.0;
-                mRow2[5] = (float)0.0;
-                mRow2[6] = (float)1.0;
-                mRow2[7] = (float)0.0;
+                mRow2[4] = 0f;
+                mRow2[5] = 0f;
+                mRow2[6] = 1f;
+                mRow2[7] = 0f;
                 mRow3[0] = M[3, 0];
                 mRow3[1] = M[3, 1];
                 mRow3[2] = M[3, 2];
                 mRow3[3] = M[3, 3];
-                mRow3[4] = (float)0.0;
-                mRow3[5] = (float)0.0;
-                mRow3[6] = (float)0.0;
-                mRow3[7] = (float)1.0;
+                mRow3[4] = 0f;
+                mRow3[5] = 0f;
+                mRow3[6] = 0f;
+                mRow3[7] = 1f;
 
                 // Partial pivoting on column 0. The three adjacent compares carry the row with the
                 // largest absolute value up into mRow0, so the divisions below use the biggest
@@ -1035,7 +1034,7 @@ namespace melveLia.Math3D
                     Swap(ref mRow1, ref mRow0);
                 // Only an exact zero pivot throws. A nearly singular matrix passes and returns
                 // very large entries.
-                if ((float)(0.0) == mRow0[0])
+                if (0f == mRow0[0])
                 {
                     throw new Exception("Inverse of matrix failed");
                 }
@@ -1060,28 +1059,28 @@ namespace melveLia.Math3D
                 // Right-half entries start mostly at zero, so a zero multiplier is skipped; the
                 // result is the same either way.
                 m00 = mRow0[4];
-                if ((float)(0.0) != m00)
+                if (0f != m00)
                 {
                     mRow1[4] -= fScale * m00;
                     mRow2[4] -= f * m00;
                     mRow3[4] -= fSqrtInv * m00;
                 }
                 m00 = mRow0[5];
-                if ((float)(0.0) != m00)
+                if (0f != m00)
                 {
                     mRow1[5] -= fScale * m00;
                     mRow2[5] -= f * m00;
                     mRow3[5] -= fSqrtInv * m00;
                 }
                 m00 = mRow0[6];
-                if ((float)(0.0) != m00)
+                if (0f != m00)
                 {
                     mRow1[6] -= fScale * m00;
                     mRow2[6] -= f * m00;
                     mRow3[6] -= fSqrtInv * m00;
                 }
                 m00 = mRow0[7];
-                if ((float)(0.0) != m00)
+                if (0f != m00)
                 {
                     mRow1[7] -= fScale * m00;
                     mRow2[7] -= f * m00;
@@ -1106,25 +1105,25 @@ namespace melveLia.Math3D
                 mRow2[3] -= f * mRow1[3];
                 mRow3[3] -= fSqrtInv * mRow1[3];
                 m00 = mRow1[4];
-                if ((float)(0.0) != m00)
+                if (0f != m00)
                 {
                     mRow2[4] -= f * m00;
                     mRow3[4] -= fSqrtInv * m00;
                 }
                 m00 = mRow1[5];
-                if ((float)(0.0) != m00)
+                if (0f != m00)
                 {
                     mRow2[5] -= f * m00;
                     mRow3[5] -= fSqrtInv * m00;
                 }
                 m00 = mRow1[6];
-                if ((float)(0.0) != m00)
+                if (0f != m00)
                 {
                     mRow2[6] -= f * m00;
                     mRow3[6] -= fSqrtInv * m00;
                 }
                 m00 = mRow1[7];
-                if ((float)(0.0) != m00)
+                if (0f != m00)
                 {
                     mRow2[7] -= f * m00;
                     mRow3[7] -= fSqrtInv * m00;
@@ -1132,7 +1131,7 @@ namespace melveLia.Math3D
 
                 if (System.Math.Abs(mRow3[2]) > System.Math.Abs(mRow2[2]))
                     Swap(ref mRow3, ref mRow2);
-                if ((float)(0.0) == mRow2[2])
+                if (0f == mRow2[2])
                 {
                     throw new Exception("Inverse of matrix failed");
                 }
@@ -1146,7 +1145,7 @@ namespace melveLia.Math3D
 
                 // Last pivot. A zero here means the matrix is singular even though the earlier
                 // pivots were nonzero.
-                if ((float)(0.0) == mRow3[3])
+                if (0f == mRow3[3])
                 {
                     throw new Exception("Inverse of matrix failed");
                 }
@@ -1154,7 +1153,7 @@ namespace melveLia.Math3D
                 // Back substitution starts here. Row 3 is divided by its pivot, so its right half
                 // becomes the last row of the inverse. Left-half entries are not updated from here
                 // on, because only the right half is read.
-                fScale = (float)(1.0) / mRow3[3];
+                fScale = 1f / mRow3[3];
                 mRow3[4] *= fScale;
                 mRow3[5] *= fScale;
                 mRow3[6] *= fScale;
@@ -1163,7 +1162,7 @@ namespace melveLia.Math3D
                 // Row 2 drops its column-3 part using the finished row 3, then is divided by its
                 // own pivot.
                 f = mRow2[3];
-                fScale = (float)(1.0) / mRow2[2];
+                fScale = 1f / mRow2[2];
                 mRow2[4] = fScale * (mRow2[4] - mRow3[4] * f);
                 mRow2[5] = fScale * (mRow2[5] - mRow3[5] * f);
                 mRow2[6] = fScale * (mRow2[6] - mRow3[6] * f);
@@ -1184,7 +1183,7 @@ namespace melveLia.Math3D
                 // Row 1 already lost its column-3 part above; here it drops column 2 using row 2
                 // and is divided by its pivot.
                 f = mRow1[2];
-                fScale = (float)(1.0) / mRow1[1];
+                fScale = 1f / mRow1[1];
                 mRow1[4] = fScale * (mRow1[4] - mRow2[4] * f);
                 mRow1[5] = fScale * (mRow1[5] - mRow2[5] * f);
                 mRow1[6] = fScale * (mRow1[6] - mRow2[6] * f);
@@ -1199,7 +1198,7 @@ namespace melveLia.Math3D
                 // Row 0 is finished last, after its column-3 and column-2 parts were removed
                 // above.
                 fScale = mRow0[1];
-                fSqrtInv = (float)(1.0) / mRow0[0];
+                fSqrtInv = 1f / mRow0[0];
                 mRow0[4] = fSqrtInv * (mRow0[4] - mRow1[4] * fScale);
                 mRow0[5] = fSqrtInv * (mRow0[5] - mRow1[5] * fScale);
                 mRow0[6] = fSqrtInv * (mRow0[6] - mRow1[6] * fScale);
@@ -1627,7 +1626,7 @@ namespace melveLia.Math3D
             float z = px * M[2, 0] + py * M[2, 1] + pz * M[2, 2] + M[2, 3];
 
             float o = px * M[3, 0] + py * M[3, 1] + pz * M[3, 2] + M[3, 3];
-            if (o == (float)(0.0))
+            if (o == 0f)
             {
                 o = 1;
             }
@@ -1657,13 +1656,13 @@ namespace melveLia.Math3D
         /// </summary>
         public PointF TransformPoint(PointF p)
         {
-            Point3D p3 = TransformPoint(p.X, p.Y, (float)0.0);
+            Point3D p3 = TransformPoint(p.X, p.Y, 0f);
             return new PointF(p3.X, p3.Y);
         }
 
         public Point2D TransformPoint(Point2D p)
         {
-            Point3D p3 = TransformPoint(p.X, p.Y, (float)0.0);
+            Point3D p3 = TransformPoint(p.X, p.Y, 0f);
             return new Point2D(p3.X, p3.Y);
         }
 
@@ -1700,7 +1699,7 @@ namespace melveLia.Math3D
             float y = px * M[1, 0] + py * M[1, 1] + M[1, 2];
 
             float o = px * M[2, 0] + py * M[2, 1] + M[2, 2];
-            if (o == (float)(0.0))
+            if (o == 0f)
             {
                 o = 1;
             }
@@ -1879,14 +1878,14 @@ namespace melveLia.Math3D
                     {
                         if (r == c)
                         {
-                            if (System.Math.Abs(M[r, c] - (float)(1.0)) > (float)(0.00001))
+                            if (System.Math.Abs(M[r, c] - 1f) > 0.00001f)
                             {
                                 return false;
                             }
                         }
                         else
                         {
-                            if ((float)(0.00001) < System.Math.Abs(M[r, c]))
+                            if (0.00001f < System.Math.Abs(M[r, c]))
                             {
                                 return false;
                             }
