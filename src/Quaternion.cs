@@ -564,11 +564,10 @@ namespace melveLia.Math3D
         /// </remarks>
         public static Quaternion FromEulerAngles(float pitch, float yaw, float roll)
         {
-            // The local named angle holds cos(yaw/2), and cy holds sin(yaw/2). A yaw alone gives
-            // (cos, 0, sin, 0), which is a rotation about Y. A pitch alone rotates about X, and a
-            // roll alone about Z.
-            float angle = (float)Math.Cos(yaw / 2.0f);
-            float cy = (float)Math.Sin(yaw / 2.0f);
+            // A yaw alone gives (cos, 0, sin, 0), which is a rotation about Y. A pitch alone
+            // rotates about X, and a roll alone about Z.
+            float cy = (float)Math.Cos(yaw / 2.0f);
+            float sy = (float)Math.Sin(yaw / 2.0f);
             float cz = (float)Math.Cos(roll / 2.0f);
             float sz = (float)Math.Sin(roll / 2.0f);
             float cx = (float)Math.Cos(pitch / 2.0f);
@@ -576,10 +575,10 @@ namespace melveLia.Math3D
 
             // These product terms fix the composition order of the three rotations. GetEulerAngles
             // inverts this same order, so both must be changed together.
-            float w = angle * cz * cx - cy * sz * sx;
-            float x = cy * sz * cx + angle * cz * sx;
-            float y = cy * cz * cx + angle * sz * sx;
-            float z = angle * sz * cx - cy * cz * sx;
+            float w = cy * cz * cx - sy * sz * sx;
+            float x = sy * sz * cx + cy * cz * sx;
+            float y = sy * cz * cx + cy * sz * sx;
+            float z = cy * sz * cx - sy * cz * sx;
             
             return new Quaternion(w, x, y, z);
         }
@@ -823,7 +822,7 @@ namespace melveLia.Math3D
             if (test >= Singularity)
             {
                 // singularity at north pole
-                yaw = 2.0f * (float)Math.Atan2((double)X, (double)W);
+                yaw = 2.0f * (float)Math.Atan2(X, W);
                 // At the poles roll is ±90°, and yaw and pitch act about the same axis. The whole
                 // twist is therefore given to yaw and pitch is set to 0.
                 roll = HALF_PI;
@@ -832,7 +831,7 @@ namespace melveLia.Math3D
             else if (test <= -Singularity)
             {
                 // singularity at south pole
-                yaw = -2.0f * (float)Math.Atan2((double)X, (double)W);
+                yaw = -2.0f * (float)Math.Atan2(X, W);
                 roll = -HALF_PI;
                 pitch = 0;
             }
