@@ -124,36 +124,36 @@ namespace melveLia.Math3D
 
 			// Each value is a 2×2 minor of the covariance. The largest one picks which cofactor
 			// row becomes the normal, keeping it far from zero.
-			float xy_xz_min = yy * zz - yz * yz;
-			float xy_xz_max = xx * zz - xz * xz;
-			float yz_xx_max = xx * yy - xy * xy;
+			float detX = yy * zz - yz * yz;
+			float detY = xx * zz - xz * xz;
+			float detZ = xx * yy - xy * xy;
 
 			Point3D normalt;
 			int systemtype = 0;
-			if(yz_xx_max > xy_xz_min) {
-				if(yz_xx_max > xy_xz_max) {
+			if(detZ > detX) {
+				if(detZ > detY) {
 					systemtype = 2;
 				}
 				else {
 					systemtype = 1;
 				}
 			}
-			else if(xy_xz_max > xy_xz_min) {
+			else if(detY > detX) {
 				systemtype = 1;
 			}
-			else if(xy_xz_min <= 0) {
+			else if(detX <= 0) {
 				systemtype = -1;
 			}
 
 			switch(systemtype) {
 				case 0:
-					normalt = new Point3D(xy_xz_min, xz * yz - xy * zz, xy * yz - xz * yy);
+					normalt = new Point3D(detX, xz * yz - xy * zz, xy * yz - xz * yy);
 					break;
 				case 1:
-					normalt = new Point3D(xz * yz - xy * zz, xy_xz_max, xy * xz - yz * xx);
+					normalt = new Point3D(xz * yz - xy * zz, detY, xy * xz - yz * xx);
 					break;
 				case 2:
-					normalt = new Point3D(xy * yz - xz * yy, xy * xz - yz * xx, yz_xx_max);
+					normalt = new Point3D(xy * yz - xz * yy, xy * xz - yz * xx, detZ);
 					break;
 				default:
 					return (false, Point3D.Origin, Point3D.UnitZ);
