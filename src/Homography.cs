@@ -174,8 +174,8 @@ namespace melveLia.Math3D
 				translatea+=a[i];
 				translateb+=b[i];
 			}
-			translatea/=(float)pntCount;
-			translateb/=(float)pntCount;
+			translatea/=pntCount;
+			translateb/=pntCount;
 
 			//These scaling parameters is necesarry, because the numbers might be very big (pixel positions) or minute (fractions).
 			for(int i=0;i<pntCount;i++)
@@ -189,21 +189,21 @@ namespace melveLia.Math3D
 				return null;
 
 			//The result is the same, since 1/pntCount in all matrices cancels in the end, so it is omitted
-			scalea=new Point2D((float)pntCount,(float)pntCount)/scalea;
-			scaleb=new Point2D((float)pntCount,(float)pntCount)/scaleb;
+			scalea=new Point2D(pntCount,pntCount)/scalea;
+			scaleb=new Point2D(pntCount,pntCount)/scaleb;
 
 			var eigenMat=new double[9,9];
 			for(int i=0;i<pntCount;i++)
 			{
-				double p2diX=(a[i].X-translatea.X)*scalea.X;
-				double p2diY=(a[i].Y-translatea.Y)*scalea.Y;
-				double p2itX=(b[i].X-translateb.X)*scaleb.X;
-				double p2itY=(b[i].Y-translateb.Y)*scaleb.Y;
+				double ax=(a[i].X-translatea.X)*scalea.X;
+				double ay=(a[i].Y-translatea.Y)*scalea.Y;
+				double bx=(b[i].X-translateb.X)*scaleb.X;
+				double by=(b[i].Y-translateb.Y)*scaleb.Y;
 
 				// Standard DLT rows, two per correspondence. Only the upper triangle is
 				// accumulated, and it is mirrored below.
-				var row1=new[]{p2diX,p2diY,       1.0,    0.0,    0.0,    0.0,-p2diX*p2itX,-p2diY*p2itX,-p2itX};
-				var row2=new[]{  0.0,  0.0,       0.0,p2diX,p2diY,       1.0,-p2diX*p2itY,-p2diY*p2itY,-p2itY};
+				var row1=new[]{ax,ay,       1.0,    0.0,    0.0,    0.0,-ax*bx,-ay*bx,-bx};
+				var row2=new[]{  0.0,  0.0,       0.0,ax,ay,       1.0,-ax*by,-ay*by,-by};
 
 				for(int j1=0;j1<9;j1++)
 				{
