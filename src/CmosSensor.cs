@@ -66,16 +66,16 @@ namespace melveLia.Math3D
                     time2 += Math.Max(0, Math.Min(1, (time / SensorSpeed)));
                 }
                 velocityMatrix = Quaternion.Slerp(Quaternion.Identity, VelocityRotation, time2).ToRotationMatrix4();
-                velocityMatrix.Translate(VelocityTranslation * time2, melveLia.Math3D.Matrix4Order.Append);
+                velocityMatrix.Translate(VelocityTranslation * time2, Matrix4Order.Append);
 
                 // Prepending +anchor and appending −anchor, T(A)·V·T(−A), makes the motion act
                 // about VelocityAnchor rather than the origin.
-                velocityMatrix.Translate(VelocityAnchor, melveLia.Math3D.Matrix4Order.Prepend);
-				velocityMatrix.Translate(-VelocityAnchor, melveLia.Math3D.Matrix4Order.Append);
+                velocityMatrix.Translate(VelocityAnchor, Matrix4Order.Prepend);
+				velocityMatrix.Translate(-VelocityAnchor, Matrix4Order.Append);
 
                 if (M0 != null)
                 {
-                    velocityMatrix.Multiply(M0, melveLia.Math3D.Matrix4Order.Append);
+                    velocityMatrix.Multiply(M0, Matrix4Order.Append);
                 }
 
                 return velocityMatrix;
@@ -109,14 +109,14 @@ namespace melveLia.Math3D
             {
                 float timeWeight = time / sensorSpeed;
                 velocityMatrix = Quaternion.Slerp(Quaternion.Identity, velocityRotation, timeWeight).ToRotationMatrix4();
-                velocityMatrix.Translate(velocityTranslation * timeWeight, melveLia.Math3D.Matrix4Order.Append);
-                velocityMatrix.Translate(velocityAnchor, melveLia.Math3D.Matrix4Order.Prepend);
-                velocityMatrix.Translate(-velocityAnchor, melveLia.Math3D.Matrix4Order.Append);
+                velocityMatrix.Translate(velocityTranslation * timeWeight, Matrix4Order.Append);
+                velocityMatrix.Translate(velocityAnchor, Matrix4Order.Prepend);
+                velocityMatrix.Translate(-velocityAnchor, Matrix4Order.Append);
             }
 
             if (worldToSensorMatrix != null)
             {
-                velocityMatrix.Multiply(worldToSensorMatrix, melveLia.Math3D.Matrix4Order.Append);
+                velocityMatrix.Multiply(worldToSensorMatrix, Matrix4Order.Append);
             }
 
             rsd.VirtualWorldPoint = velocityMatrix * rsd.WorldPoint;
@@ -154,7 +154,7 @@ namespace melveLia.Math3D
                 var workMat = matrixAtTime(time).Clone();
                 if (worldToSensorMatrix != null)
                 {
-                    workMat.Multiply(worldToSensorMatrix, melveLia.Math3D.Matrix4Order.Append);
+                    workMat.Multiply(worldToSensorMatrix, Matrix4Order.Append);
                 }
                 Point3D projValue = workMat * rsd.WorldPoint;
                 projValue *= (sensorPlaneZ / projValue.Z);
@@ -180,7 +180,7 @@ namespace melveLia.Math3D
 				// Multiply changes the matrix in place, so a clone keeps rsd.VelocityMatrix free
 				// of worldToSensorMatrix.
 				vm = vm.Clone();
-                vm.Multiply(worldToSensorMatrix, melveLia.Math3D.Matrix4Order.Append);
+                vm.Multiply(worldToSensorMatrix, Matrix4Order.Append);
             }
             rsd.VirtualWorldPoint = vm * rsd.WorldPoint;
             rsd.SensorPoint = rsd.VirtualWorldPoint * (sensorPlaneZ / rsd.VirtualWorldPoint.Z);

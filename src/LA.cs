@@ -94,7 +94,7 @@ namespace melveLia.Math3D
                 for (int col = 0; col < matrix.GetLength(1); col++)
                 {
                     float val = matrix[row, col];
-                    val = (float)Math.Abs(val);
+                    val = Math.Abs(val);
                     if (val > res)
                         res = val;
                 }
@@ -112,7 +112,7 @@ namespace melveLia.Math3D
                 for (int col = 0; col < matrix.GetLength(1); col++)
                 {
                     double val = matrix[row, col];
-                    val = (double)Math.Abs(val);
+                    val = Math.Abs(val);
                     if (val > res)
                         res = val;
                 }
@@ -128,7 +128,7 @@ namespace melveLia.Math3D
             for (int row = 0; row < matrix.GetLength(0); row++)
             {
                 float val = matrix[row];
-                val = (float)Math.Abs(val);
+                val = Math.Abs(val);
                 if (val > res)
                     res = val;
             }
@@ -142,7 +142,7 @@ namespace melveLia.Math3D
             for (int row = 0; row < matrix.GetLength(0); row++)
             {
                 double val = matrix[row];
-                val = (double)Math.Abs(val);
+                val = Math.Abs(val);
                 if (val > res)
                     res = val;
             }

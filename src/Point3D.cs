@@ -30,7 +30,7 @@ namespace melveLia.Math3D
 
 		public Point3D(int v)
 		{
-			X = (Y = (Z = (float)v));
+			X = (Y = (Z = v));
 		}
 
 		public Point3D(float x, float y, float z)

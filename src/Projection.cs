@@ -71,8 +71,8 @@ namespace melveLia.Math3D
             // Forward starts at −Z and is turned by the x and y angles. zAxisAngle rolls the up
             // vector in radians; 0 gives (0, 1, 0).
             Point3D virtualTarget = Quaternion.Rotate(Point3D.UnitNZ, Quaternion.FromEulerAngles(xAxisAngle, yAxisAngle, 0));
-            Point3D up = new Point3D((float)Math.Sin((double)zAxisAngle), (float)Math.Cos((double)zAxisAngle), 0);
-            return melveLia.Math3D.Projection.LookAtMatrix(eye, eye + virtualTarget, up);
+            Point3D up = new Point3D((float)Math.Sin(zAxisAngle), (float)Math.Cos(zAxisAngle), 0);
+            return LookAtMatrix(eye, eye + virtualTarget, up);
         }
 
         public static Matrix4 LeftEyeLookAtMatrix(Point3D eye, Point3D center, Point3D up, float eyeSeparation)

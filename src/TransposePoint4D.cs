@@ -19,7 +19,7 @@ namespace melveLia.Math3D
 		public TransposePoint4D(int v)
 		{
 			// Values beyond 2^24 lose precision when converted to float.
-			X = (Y = (Z = (W = (float)v)));
+			X = (Y = (Z = (W = v)));
 		}
 
 		public TransposePoint4D(float x, float y, float z, float w)

@@ -82,14 +82,14 @@ namespace melveLia.Math3D
             else if (Math.Abs(b) < double.Epsilon) {
                 d = -c / a;
                 if (d < 0) { return false; }
-                d = (double)Math.Sqrt(d);
+                d = Math.Sqrt(d);
                 x[0] = d;
                 x[1] = -d;
             }
             else {
                 d = b * b - 4.0 * a * c;
                 if (d < 0) { return false; }
-                d = (double)Math.Sqrt(d);
+                d = Math.Sqrt(d);
                 double frac = 0.5 / a;
                 x[0] = (-b + d) * frac;
                 x[1] = (-b - d) * frac;
