@@ -227,9 +227,7 @@ namespace melveLia.Math3D
                     float tmp = 0;
                     for (int x = 0; x < iter; x++)
                     {
-                        float val_a = a[row, x];
-                        float val_b = b[x, col];
-                        tmp += val_a * val_b;
+                        tmp += a[row, x] * b[x, col];
                     }
                     Result[row, col] = tmp;
                 }
@@ -258,9 +256,7 @@ namespace melveLia.Math3D
                     double tmp = 0;
                     for (int x = 0; x < iter; x++)
                     {
-                        double val_a = a[row, x];
-                        double val_b = b[x, col];
-                        tmp += val_a * val_b;
+                        tmp += a[row, x] * b[x, col];
                     }
                     Result[row, col] = tmp;
                 }
@@ -297,9 +293,7 @@ namespace melveLia.Math3D
                 float tmp = 0;
                 for (int x = 0; x < ca; x++)
                 {
-                    float val_a = a[ai, x];
-                    float val_b = b[x];
-                    tmp += val_a * val_b;
+                    tmp += a[ai, x] * b[x];
                 }
                 Result[ai] = tmp;
             }
@@ -332,9 +326,7 @@ namespace melveLia.Math3D
                 double tmp = 0;
                 for (int x = 0; x < ca; x++)
                 {
-                    double val_a = a[ai, x];
-                    double val_b = b[x];
-                    tmp += val_a * val_b;
+                    tmp += a[ai, x] * b[x];
                 }
                 Result[ai] = tmp;
             }

@@ -13,12 +13,10 @@ namespace melveLia.Math3D
         // Emits a new array-objekt for Point2D[]
         public static Point2D[] CornerPoints(RectangleF r)
         {
-            Point2D[] rl;
             // The corners form a closed loop: top-left, top-right, bottom-right, bottom-left.
-            rl = new Point2D[] {
+            return new Point2D[] {
 				new Point2D(r.Left,r.Top), new Point2D(r.Right,r.Top),
 				new Point2D(r.Right,r.Bottom), new Point2D(r.Left,r.Bottom)	};
-            return rl;
         }
         //-------------------------------------------------------------------------------
         public static PointF[] EllipsePoints(PointF p0, PointF p1, int numOfPoints)
