@@ -612,13 +612,12 @@ namespace melveLia.Math3D
                     while (index2 == index1)
                         index1 = random.Next(count);
 
-                    // swap so index1 < index2
+                    // swap so index2 < index1
                     if (index1 < index2)
                     {
                         int tmp = index2; index2 = index1; index1 = tmp;
                     }
 
-                    // After the swap, index2 is the smaller index.
                     if (usedPairs[index2] == (index1 + 1)) 
                     {
                         // already checked this paired data before
@@ -749,7 +748,7 @@ namespace melveLia.Math3D
                     while (index2 == index1)
                         index1 = random.Next(npoints);
 
-                    // swap so index1 < index2
+                    // swap so index2 < index1
                     if (index1 < index2)
                     {
                         int temp = index2; index2 = index1; index1 = temp;

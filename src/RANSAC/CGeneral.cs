@@ -110,20 +110,19 @@ namespace melveLia.Math3D.RANSAC
 
             // Count items which have smaller threshold than errTh
             var hc = 0;
-            var avgError = 0f;
+            var errorSum = 0f;
             var i = Errors.Length;
             while (--i >= 0)
             {
                 if (Errors[i] <= errTh)
                 {
                     hc++;
-                    avgError += Errors[i];
+                    errorSum += Errors[i];
                 }
             }
 
-            // Despite its name, avgError is the sum of the errors within the threshold, not their
-            // mean.
-            return (hc, avgError);
+            // The second value is the sum of the errors within the threshold, not their mean.
+            return (hc, errorSum);
         }
 
         /// <summary>
