@@ -728,10 +728,10 @@ namespace melveLia.Math3D
         {
             // This weight is 0 at both ends and peaks at 0.5 when scale = 0.5. As a result, the
             // output equals p at scale 0 and q at scale 1 whatever the control points are.
-            double neg_scale = 2.0 * scale * (1.0 - scale);
+            double weight = 2.0 * scale * (1.0 - scale);
             Quaternion slerp1 = Slerp(p, q, scale, useShortestPath);
             Quaternion slerp2 = Slerp(a, b, scale);
-            return Slerp(slerp1, slerp2, neg_scale);
+            return Slerp(slerp1, slerp2, weight);
         }
 
         public static Quaternion Squad(Quaternion p, Quaternion a, Quaternion b, Quaternion q, double scale)
