@@ -61,22 +61,27 @@ namespace melveLia.Math3D.Tests
 			}
 		}
 
+		/// <summary>
+		/// Runs one mode of a point-pair estimator; the homography and affine tests share it.
+		/// </summary>
+		static object RunDual(CBaseEstimator<Point2D> e, string mode, List<Point2D> pa, List<Point2D> pb)
+		{
+			var d = (CDualDataEstimator<Point2D, Matrix4>)e;
+			return mode switch
+			{
+				"MAD" => d.MAD(pa, pb),
+				"MLE" => d.MLE(pa, pb),
+				"RANSAC" => d.RANSAC(pa, pb) ? d.Results[0].Model.Value : null,
+				_ => d.MultiMLE(pa, pb)[0].Model.Value,
+			};
+		}
+
 		// Each estimator recovers the model that made the data, and its inliers.
 		[Fact]
 		public void HomographyEstimator_AllModes_AndResultData()
 		{
 			var (pa, pb) = Pairs(H1.Transform3x3Point, 1);
-			CheckModes(() => new CHomographyEstimator(Eigen), (e, mode) =>
-			{
-				var h = (CHomographyEstimator)e;
-				return mode switch
-				{
-					"MAD" => h.MAD(pa, pb),
-					"MLE" => h.MLE(pa, pb),
-					"RANSAC" => h.RANSAC(pa, pb) ? h.Results[0].Model.Value : null,
-					_ => h.MultiMLE(pa, pb)[0].Model.Value,
-				};
-			}, m => Close(H1, m));
+			CheckModes(() => new CHomographyEstimator(Eigen), (e, mode) => RunDual(e, mode, pa, pb), m => Close(H1, m));
 
 			var est = new CHomographyEstimator(Eigen);
 			var model = est.MLE(pa, pb);
@@ -125,17 +130,7 @@ namespace melveLia.Math3D.Tests
 		{
 			var truth = new GeometricTransformEstimator.Transform2D(new Point2D(5, -3), (float)(20 * Math.PI / 180), new Point2D(1.3f, 1.3f)).ToMatrix2x3();
 			var (pa, pb) = Pairs(truth.TransformAffinePoint2D, 3);
-			CheckModes(() => new CAffine2DEstimator(), (e, mode) =>
-			{
-				var f = (CAffine2DEstimator)e;
-				return mode switch
-				{
-					"MAD" => f.MAD(pa, pb),
-					"MLE" => f.MLE(pa, pb),
-					"RANSAC" => f.RANSAC(pa, pb) ? f.Results[0].Model.Value : null,
-					_ => f.MultiMLE(pa, pb)[0].Model.Value,
-				};
-			}, m => Close(truth, m));
+			CheckModes(() => new CAffine2DEstimator(), (e, mode) => RunDual(e, mode, pa, pb), m => Close(truth, m));
 		}
 
 		[Fact]
